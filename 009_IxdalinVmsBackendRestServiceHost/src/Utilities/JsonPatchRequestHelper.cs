@@ -1,0 +1,48 @@
+using System;
+using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
+using Newtonsoft.Json.Linq;
+using static Ixdalin.Foundation.Core.Fault;
+
+namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
+{
+    internal static class JsonPatchRequestHelper
+    {
+        private static Result<(JsonPatchOperation op, string path, string value), Fault> GetPatchOperation(JToken jsonPatchOperation)
+        {
+            string operation = jsonPatchOperation[Attributes.op]?.Value<string>();
+            string path = jsonPatchOperation[Attributes.path]?.Value<string>();
+            string value = jsonPatchOperation[Attributes.value]?.Value<string>();
+
+            // op and path must be non-empty. value only has to be present, so an empty string
+            // passes as a value.
+            if (string.IsNullOrEmpty(operation) || string.IsNullOrEmpty(path) || value == null)
+            {
+                return Create(
+                    WellKnownFaults.BadRequest,
+                    "The JSON patch document was malformed and could not be parsed");
+            }
+
+            // Operation names are matched ignoring case, so "Replace" and "replace" both parse.
+            if (!Enum.TryParse(operation, true, out JsonPatchOperation op))
+            {
+                return Create(
+                    WellKnownFaults.BadRequest,
+                    $"Invalid JsonPatch operation '{operation}'");
+            }
+
+            return (op, path, value);
+        }
+
+        /// <summary>
+        /// nameof yields the lowercase JSON Patch member names. The JToken lookup is
+        /// case-sensitive, so "Op" would not be found.
+        /// </summary>
+        private class Attributes
+        {
+            public const string op = nameof(op);
+            public const string path = nameof(path);
+            public const string value = nameof(value);
+        }
+    }
+}
