@@ -11,12 +11,12 @@ using MessageTypes = Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages;
 namespace Ixdalin.Vms.WorkstationMonitoring.DomainModel.Utilities;
 
 /// <summary>
-/// Plain static methods that turn domain objects back into message types, mirroring
+/// Extension methods that turn domain objects back into message types, mirroring
 /// DomainObjectAssembler field for field.
 /// </summary>
 public static class MessageAssembler
 {
-    public static MessageTypes.SessionState ToMessageSessionState(SessionState sessionState)
+    public static MessageTypes.SessionState ToMessageSessionState(this SessionState sessionState)
     {
         switch (sessionState)
         {
@@ -30,13 +30,13 @@ public static class MessageAssembler
     }
 
     public static IReadOnlyDictionary<Guid, MessageTypes.SessionGroupInfo> ToMessageSessionGroupInfos(
-        IEnumerable<SessionGroup> sessionGroups)
+        this IEnumerable<SessionGroup> sessionGroups)
     {
         // ToDictionary throws ArgumentException if two groups share an Id.
         return sessionGroups.ToDictionary(sg => sg.Id, ToMessageSessionGroupInfo);
     }
 
-    public static MessageTypes.SessionGroupInfo ToMessageSessionGroupInfo(SessionGroup sessionGroup)
+    public static MessageTypes.SessionGroupInfo ToMessageSessionGroupInfo(this SessionGroup sessionGroup)
     {
         // Sessions are keyed by Id, so duplicate session Ids within a group throw
         // ArgumentException.
@@ -47,7 +47,7 @@ public static class MessageAssembler
     /// <summary>
     /// Unlike ToMessageSessionInfo, this variant also carries the current session state.
     /// </summary>
-    public static MessageTypes.SessionInfoWithState ToMessageSessionInfoWithState(SessionInfo sessionInfo)
+    public static MessageTypes.SessionInfoWithState ToMessageSessionInfoWithState(this SessionInfo sessionInfo)
     {
         return new MessageTypes.SessionInfoWithState(
             sessionInfo.StartedOn.ToMessage(),
@@ -58,7 +58,7 @@ public static class MessageAssembler
             ToMessageSessionState(sessionInfo.SessionState));
     }
 
-    public static MessageTypes.SessionInfo ToMessageSessionInfo(SessionInfo sessionInfo)
+    public static MessageTypes.SessionInfo ToMessageSessionInfo(this SessionInfo sessionInfo)
     {
         return new MessageTypes.SessionInfo(
             sessionInfo.StartedOn.ToMessage(),
@@ -68,12 +68,12 @@ public static class MessageAssembler
             sessionInfo.SupportsDisconnectRequest);
     }
 
-    public static MessageTypes.VersionInfo ToMessageVersionInfo(VersionInfo versionInfo)
+    public static MessageTypes.VersionInfo ToMessageVersionInfo(this VersionInfo versionInfo)
     {
         return new MessageTypes.VersionInfo(versionInfo.VersionString, versionInfo.VersionRaw);
     }
 
-    public static MessageTypes.ModuleInfo ToMessageModuleInfo(ModuleInfo moduleInfo)
+    public static MessageTypes.ModuleInfo ToMessageModuleInfo(this ModuleInfo moduleInfo)
     {
         return new MessageTypes.ModuleInfo(
             moduleInfo.Name,
@@ -87,7 +87,7 @@ public static class MessageAssembler
                 entry => ToMessageVersionInfo(entry.Value)));
     }
 
-    public static MessageTypes.ClientInfo ToMessageClientInfo(ClientInfo clientInfo)
+    public static MessageTypes.ClientInfo ToMessageClientInfo(this ClientInfo clientInfo)
     {
         return new MessageTypes.ClientInfo(
             clientInfo.CultureInfo.Map(Ixdalin.Foundation.Messages.Utilities.MessageAssembler.ToMessage).ValueOrElse(String.Empty),
@@ -98,12 +98,12 @@ public static class MessageAssembler
             clientInfo.Metadata);
     }
 
-    public static MessageTypes.UserInfo ToMessageUserInfo(UserInfo userInfo)
+    public static MessageTypes.UserInfo ToMessageUserInfo(this UserInfo userInfo)
     {
         return new MessageTypes.UserInfo(userInfo.Name, userInfo.UserId, userInfo.UserGroup);
     }
 
-    public static MessageTypes.WorkstationInfo ToMessageWorkstationInfo(WorkstationInfo workstationInfo)
+    public static MessageTypes.WorkstationInfo ToMessageWorkstationInfo(this WorkstationInfo workstationInfo)
     {
         // Addresses are sent in IPAddress.ToString form, which IPAddress.Parse reads back. A
         // missing time zone becomes an empty string, which the domain side maps back to null.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using Ixdalin.Foundation.Core;
-using Ixdalin.Foundation.Core.Extensions;
 using Ixdalin.Foundation.Domain.Object;
 using Ixdalin.Foundation.Domain.Repository;
 using Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages.Events;
