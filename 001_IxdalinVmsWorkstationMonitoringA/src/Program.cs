@@ -224,8 +224,8 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Applications.Backend.ApiWindowsServi
             var mOptions = svcProvider.GetRequiredService<IOptions<ActorSystemSettings>>().Value;
             // The actor system is read through a delegate each time it is needed, not once when
             // the handler is built.
-            return new GrpcServiceRequestHandler(serviceProviderFunc: () => mActorSystemAccessor.ActorSystem,
-                                                 apiGatewayActorPath: ActorHelper.ToUserActorPath(Constants.WorkstationMonitoringGatewayActorName),
+            return new GrpcServiceRequestHandler(actorSystemAccessor: () => mActorSystemAccessor.ActorSystem,
+                                                 gatewayActorPath: ActorHelper.ToUserActorPath(Constants.WorkstationMonitoringGatewayActorName),
                                                  commandTimeout: TimeSpan.FromSeconds(mOptions.CommandTimeoutSeconds),
                                                  queryTimeout: TimeSpan.FromSeconds(mOptions.QueryTimeoutSeconds));
         }

@@ -6,6 +6,7 @@ using Akka.Actor;
 using Ixdalin.Foundation.Core;
 
 using Grpc.Core;
+using Status = Grpc.Core.Status;
 using Grpc.Core.Interceptors;
 
 using Microsoft.Extensions.Logging;

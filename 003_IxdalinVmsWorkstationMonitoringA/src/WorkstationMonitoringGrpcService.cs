@@ -13,6 +13,7 @@ using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Services;
 using Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages;
 
 using Grpc.Core;
+using Status = Grpc.Core.Status;
 
 using Microsoft.Extensions.Logging;
 

@@ -17,6 +17,7 @@ using Ixdalin.Foundation.Domain.Messages;
 using Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages.Events;
 
 using CommandResult = Ixdalin.Foundation.Messages.Protobuf.CommandResult;
+using Fault = Ixdalin.Foundation.Core.Fault;
 using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Messages.Commands;
 using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Messages.Events;
 using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Messages.Queries;
