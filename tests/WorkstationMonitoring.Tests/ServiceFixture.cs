@@ -47,6 +47,8 @@ public sealed class ServiceFixture : IAsyncLifetime
             ["GrpcSettings:TcpPortNumber"] = "5411",
             ["ActorSystemSettings:ThisNodeAddress:Host"] = "localhost",
             ["ActorSystemSettings:ThisNodeAddress:TcpPortNumber"] = "5398",
+            // Leaves the workstation node time to join and subscribe before the event is published.
+            ["ActorSystemSettings:SystemInitializedEventPublishTimeoutSeconds"] = "12",
         }), _stop.Token);
 
         Workstation = await Workstation.JoinAsync("akka.ssl.tcp://CentralServer@localhost:5398", Guid.NewGuid(), TimeSpan.FromSeconds(60));

@@ -98,16 +98,27 @@ public class ServiceTests : IClassFixture<ServiceFixture>
         var (sessionId, _) = await RegisterSessionAsync();
         using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(30));
         using var call = _service.Client.SubscribeToDomainEvents(Subscription(), ServiceFixture.Bearer(_service.Token(grantedClaims: Read)), cancellationToken: cancel.Token);
-        await Task.Delay(TimeSpan.FromSeconds(2));
-        await _service.Client.ExecuteCommandAsync(DisconnectOwnSession(sessionId, "stream"), ServiceFixture.Bearer(_service.Token(grantedClaims: Disconnect)));
-
-        SessionGroupEvent evt;
-        do
+        var reading = Task.Run(async () =>
         {
-            Assert.True(await call.ResponseStream.MoveNext(cancel.Token));
-            evt = call.ResponseStream.Current;
-        } while (evt.TypeCase != SessionGroupEvent.TypeOneofCase.DisconnectSessionsRequested);
+            while (await call.ResponseStream.MoveNext(CancellationToken.None))
+            {
+                if (call.ResponseStream.Current.TypeCase == SessionGroupEvent.TypeOneofCase.DisconnectSessionsRequested)
+                {
+                    return call.ResponseStream.Current;
+                }
+            }
 
+            return null;
+        });
+
+        // Events reach the stream once the subscription is authorized, so the request is repeated until one arrives.
+        while (!reading.IsCompleted && !cancel.IsCancellationRequested)
+        {
+            await _service.Client.ExecuteCommandAsync(DisconnectOwnSession(sessionId, "stream"), ServiceFixture.Bearer(_service.Token(grantedClaims: Disconnect)));
+            await Task.WhenAny(reading, Task.Delay(TimeSpan.FromSeconds(1)));
+        }
+
+        var evt = Assert.IsType<SessionGroupEvent>(await reading);
         Assert.Equal(_service.Workstation.SessionGroupId.ToString(), evt.SessionGroupId);
         Assert.Equal("stream", evt.DisconnectSessionsRequested.Reason);
         cancel.Cancel();
