@@ -19,6 +19,7 @@ using System.Configuration;
 using System.Web.Http.Dispatcher;
 using System.Web.Http.ExceptionHandling;
 using log4net;
+using Settings = Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Properties.Settings;
 
 namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
 {
@@ -43,6 +44,8 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
         /// are not seen here.
         /// </summary>
         private static readonly int CentralServerActorSystemTcpPortNumber = Settings.Default.CentralServerActorSystemTcpPortNumber;
+
+        private static readonly string CentralServerActorSystemProtocol = Settings.Default.CentralServerActorSystemProtocol;
 
         private static readonly int DefaultPageSize = Settings.Default.DefaultPageSize;
 
@@ -209,7 +212,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
             {
                 // --- The basic idea of the lambda function is that it allows us to be lazy about resolving the Controller dependencies; without the lambda function we will try to resolve the type registered with 'GetService', which would be tried during WebApiConfig's Register method --- before the central server actor system has been initialized (with the AkkaConfig set).
                 var restApiActorSystem = provider.GetService<ActorSystem>();
-                var remoteConfigApiServiceActorPath = $"akka.ssl.tcp://{CentralServerActorSystemName}@localhost:{CentralServerActorSystemTcpPortNumber}/user/{centralServerActorName}";
+                var remoteConfigApiServiceActorPath = $"{CentralServerActorSystemProtocol}://{CentralServerActorSystemName}@localhost:{CentralServerActorSystemTcpPortNumber}/user/{centralServerActorName}";
                 // Creating a selection does not contact the remote system; the path is resolved
                 // only when messages are sent to it.
                 var cameraServiceActorSelection = restApiActorSystem.ActorSelection(remoteConfigApiServiceActorPath);

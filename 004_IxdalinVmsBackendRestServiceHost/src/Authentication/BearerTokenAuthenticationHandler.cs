@@ -62,7 +62,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.Imp.Authentication
             Request.User = claimsPrincipal;
 
             // Accept.
-            var ticket = new AuthenticationTicket(claimsPrincipal.Identity, new AuthenticationProperties());
+            var ticket = new AuthenticationTicket((ClaimsIdentity)claimsPrincipal.Identity, new AuthenticationProperties());
             return ticket;
         }
     }

@@ -31,7 +31,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
 
             if (controllerType == typeof(CamerasController))
             {
-                return CreateInstance<CamerasController>(new CamerasController.Settings(sett));
+                return CreateInstance<CamerasController>(new CamerasController.Settings(sett.MaximumNumberOfPatchOperations));
             }
 
             if (controllerType == typeof(ConfigActivationController))

@@ -60,6 +60,15 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Properties {
         
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("akka.ssl.tcp")]
+        public string CentralServerActorSystemProtocol {
+            get {
+                return ((string)(this["CentralServerActorSystemProtocol"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("5399")]
         public int RestServiceHttpsPortNumber {
             get {

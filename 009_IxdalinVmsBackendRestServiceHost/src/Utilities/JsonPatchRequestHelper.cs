@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Ixdalin.Foundation.Core;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Newtonsoft.Json.Linq;
@@ -8,6 +9,34 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
 {
     internal static class JsonPatchRequestHelper
     {
+        /// <summary>
+        /// The operations in document order; a null or empty document, or the first malformed operation,
+        /// gives a BadRequest fault.
+        /// </summary>
+        public static Result<IEnumerable<(JsonPatchOperation op, string path, string value)>, Fault> ParseJsonPatchRequest(JArray jsonPatchRequest)
+        {
+            if (jsonPatchRequest == null || jsonPatchRequest.Count == 0)
+            {
+                return Create(WellKnownFaults.BadRequest, "Empty JSON patch request");
+            }
+
+            var operations = new List<(JsonPatchOperation op, string path, string value)>();
+            foreach (var jsonPatchOperation in jsonPatchRequest)
+            {
+                var operation = jsonPatchOperation.Type == JTokenType.Object
+                    ? GetPatchOperation(jsonPatchOperation)
+                    : Create(WellKnownFaults.BadRequest, "The JSON patch document was malformed and could not be parsed");
+                if (operation.IsFailure)
+                {
+                    return operation.Failure;
+                }
+
+                operations.Add(operation.Value);
+            }
+
+            return operations;
+        }
+
         private static Result<(JsonPatchOperation op, string path, string value), Fault> GetPatchOperation(JToken jsonPatchOperation)
         {
             string operation = jsonPatchOperation[Attributes.op]?.Value<string>();

@@ -11,7 +11,7 @@ using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService.Queries;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Paging;
 using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras.Facade;
-using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Common.ConfigApiService;
+using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities;
 using Mapster;
 
 namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
@@ -24,13 +24,13 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             // both. The factory takes page size before page number, the reverse of this method's
             // parameters.
             var requestInfoResult = from pagingParameters in ParsePagingParameters(pageNumber, pageSize)
-                                    from credentials in RequestInfo.BuildFrom(this.Request)
+                                    from credentials in GetCredentials()
                                     let query = new ListAllCameras(QueryParameters.FromPageSizeAndPageNumber(pagingParameters.PageSize, pagingParameters.PageNumber))
                                     let queryEnvelope = new TransportEnvelope<ListAllCameras>(query, credentials)
                                     select (queryEnvelope, pagingParameters);
             // The governor actor replies with a Result carrying a Fault, so server-side failures
             // follow the same path as request failures.
-            var queryReplyResult = await requestInfoResult.MapAsync(param => Context.GovernorActor.Ask<Result<ChecksumReply<ListAllCamerasReply>, Fault>>(param.queryEnvelope)).ConfigureAwait(false);
+            var queryReplyResult = await requestInfoResult.MapAsync(param => cameraService.ExecuteQueryAsync(param.queryEnvelope)).ConfigureAwait(false);
             // Both results are combined so that a failure at either stage reaches the single Match
             // below.
             var r = from requestInfo in requestInfoResult
@@ -42,7 +42,18 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 
             // The payload is a lazy Select. ToArray runs the facade mapping once, before
             // serialization.
-            return r.Match(c => Request.CreateResponse(statusCode: HttpStatusCode.OK, value: new DataGridResponse<CameraInfo> { Payload = c.Item2.payload.ToArray(), Checksum = c.Item2.checksum, TotalResults = c.Item2.totalResults }), failure => failure.ToResponseMessage());
+            // The paging headers describe every page from the total the reply reports.
+            return r.Match(c => Request.Ok(ChecksumReply.Create(c.Item2.payload.ToArray(), c.Item2.checksum))
+                    .AddResponseHeaders(pagingHeadersProvider.GetHeaders(Request, new PagingMetadata(c.requestInfo.pagingParameters.PageNumber, c.requestInfo.pagingParameters.PageSize, c.Item2.totalResults))),
+                failure => responseFormatter.CreateFaultResponse(Request, failure));
         }
+
+        /// <summary>
+        /// The provider corrects missing or out-of-range values; an ArgumentException it throws becomes a
+        /// BadRequest fault.
+        /// </summary>
+        private Result<PagingParameters, Fault> ParsePagingParameters(int? pageNumber, int? pageSize)
+            => Result.FromFunc<PagingParameters, ArgumentException>(() => pagingParametersProvider.GetPagingParameters(pageNumber, pageSize))
+                .MapFailure(exception => Fault.Create("BadRequest", exception.Message));
     }
 }

@@ -32,9 +32,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 			// missing credentials, then malformed or too many operations) is carried on and no
 			// later step runs.
 			Result<(HttpRequestMessage request, IEnumerable<(Guid, string)> patchOperations, Credentials credentials), Fault> validatedRequestInfo =
-				from validRequest in ValidateRequest(Request)
+				from validRequest in PreconditionWithJsonHeaders(Request)
 				from credentials in GetCredentials()
-				from patchOperations in ConvertFromJson(jsonPatchDocument, maximumNumberOfPatchOperations)
+				from patchOperations in ParseValidatePatchDocument(jsonPatchDocument, maximumNumberOfPatchOperations)
 				select (validRequest, patchOperations, credentials);
 
 			var createCommandResult =
@@ -46,18 +46,6 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 			// Any fault from validation, patching or the service call becomes a fault response;
 			// success returns no content with the new checksum as ETag.
 			return serviceCommandResult.Match(commandReplyMetadata => Request.NoContent().Etag(commandReplyMetadata.Checksum), fault => responseFormatter.CreateFaultResponse(Request, fault));
-		}
-
-		private async Task<Result<TransportEnvelope<UpdateCameras>, Fault>> CreateUpdateCamerasCommandAsync(HttpRequestMessage request, IEnumerable<(Guid item1, string item2)> patchOperations, Credentials credentials)
-		{
-			Result<ChecksumReply<ListAllCamerasReply>, Fault> listCamerasResult = await ListAllCamerasAsync();
-			// The current checksum is checked against the request before patching, so a mismatched
-			// request ends in a fault and no update command is built or sent.
-			return from checksumReply in listCamerasResult
-				   from validChecksumReply in ValidateChecksum(request, checksumReply)
-				   from patchedCameraInfos in PatchCameraInfos(validChecksumReply, patchOperations)
-				   let updateCameras = new UpdateCameras(patchedCameraInfos)
-				   select updateCameras.ToEnvelope(credentials);
 		}
 
 		private Task<System.Net.Http.HttpResponseMessage> RunInVersionContextAsync(Func<Task<System.Net.Http.HttpResponseMessage>> functionV10)

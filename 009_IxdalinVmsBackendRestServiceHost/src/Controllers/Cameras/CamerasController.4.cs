@@ -55,7 +55,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
         internal static Result<HttpRequestMessage, Fault> Fault_PreconditionCheck(HttpRequestMessage request) =>
             request.Headers.IfMatch.Any()
                 ? request
-                : Fault.Create(nameof(HttpStatusCode.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
+                : Fault.Create(nameof(HttpStatusCode2.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
 
         internal static Result<HttpRequestMessage, Fault> Fault_UnsupportedMediaTypeCheck(HttpRequestMessage request) =>
             request.Content?.Headers?.ContentType?.ToString() != "application/json"
@@ -73,7 +73,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             // rejected.
             int patchOperationsCount = patchOperations.Take(maximumNumberOfPatchOperations + 1).Count();
             return patchOperationsCount <= maximumNumberOfPatchOperations
-                ? (patchOperations.ToArray() as IEnumerable<(Guid Id, string Value)>)
+                ? Result.FromValue<IEnumerable<(Guid Id, string Value)>>(patchOperations.ToArray())
                 : Fault.Create(nameof(HttpStatusCode.RequestEntityTooLarge), $"Number of patch operations exceeds the maximum number ({maximumNumberOfPatchOperations}) of operations in a single PATCH request.");
         }
 
@@ -94,14 +94,14 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
         {
             try
             {
-                // Operations are grouped per camera and inner-joined on DeviceId. Ids with no
+                // Operations are grouped per camera and inner-joined on Id. Ids with no
                 // matching camera are dropped, and cameras without operations are left out of the
                 // result.
                 var cameraDescriptions = from operations in patchOperations.GroupBy(p => p.Id)
-                                         join cameraInfo in cameraInfosToPatch on operations.Key equals cameraInfo.DeviceId
+                                         join cameraInfo in cameraInfosToPatch on operations.Key equals cameraInfo.Id
                                          select (operations, cameraInfo)
                                          into pair
-                                         let newFields = Array.ConvertAll(pair.operations.ToArray(), x => (fieldName: x.Value, fieldValue: x.Value))
+                                         let newFields = Array.ConvertAll(pair.operations.ToArray(), x => (fieldName: "displayName", fieldValue: x.Value))
                                          let oldDescription = pair.cameraInfo.ToImmutableCameraDescription()
                                          select oldDescription.With(newFields);
 
@@ -114,7 +114,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             catch (ArgumentException ex)
             {
                 Log.Debug("Exception to create new camera description", ex);
-                return Fault.Create(nameof(HttpStatusCode.UnprocessableEntity), ex.Message, ex.ToString());
+                return Fault.Create(nameof(HttpStatusCode2.UnprocessableEntity), ex.Message, ex.ToString());
             }
         }
     }

@@ -8,12 +8,9 @@ using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService.Queries;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Authentication;
-using Ixdalin.Vms.Backend.RestServiceHost.Imp.ConcurrencyControl;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Paging;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Versioning;
 using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras.Facade;
-using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Paging;
-using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Protocol;
 using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities;
 
 namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
