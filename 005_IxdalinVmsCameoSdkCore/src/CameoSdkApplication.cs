@@ -452,7 +452,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
             remove { }
         }
 
-        public Appearance Appearance { get; private set; }
+        public Ixdalin.HostApplication.Gui.Appearance Appearance { get; private set; }
 
         public ReadOnlyCollection<Form> Forms()
         {
@@ -612,7 +612,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
         {
             // Cancellation comes first, so a running element sync stops before the manager is
             // cleaned up.
-            syncElementsCancellationTokenSource.Cancel();
+            syncElementsCancellationTokenSource?.Cancel();
             FireStopped();
 
             centralServerManager.AnyServerConnectionStateChanged -=
@@ -634,7 +634,8 @@ namespace Ixdalin.Vms.CameoSdk.Core
             EvaluateState();
             ConfigurationMode.ResetConnection();
             serverStates.Clear();
-            syncElementsCancellationTokenSource.Dispose();
+            syncElementsCancellationTokenSource?.Dispose();
+            syncElementsCancellationTokenSource = null;
             actorSystemProvider.Dispose();
             // The second collection reclaims objects whose finalizers ran during
             // WaitForPendingFinalizers.

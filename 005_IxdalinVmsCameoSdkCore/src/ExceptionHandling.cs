@@ -15,7 +15,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
         /// <summary>
         /// Determines whether the specified exception is critical.
         /// </summary>
-        public static bool IsCritical(Exception exception)
+        public static bool IsCritical(this Exception exception)
         {
             return ExceptionHandler.IsCritical(exception);
         }
@@ -23,7 +23,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
         /// <summary>
         /// Checks whether this exception must be re-thrown.
         /// </summary>
-        public static bool ShouldBeRethrown(Exception exception)
+        public static bool ShouldBeRethrown(this Exception exception)
         {
             // A CameoSdkException, including any subclass, is always rethrown. Other exceptions
             // are rethrown only when they are critical.
