@@ -36,6 +36,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
             application.ConfigurationStateChanged += (s, e) => ConfigurationStateChanged?.Invoke(this, e);
             application.ScheduleLogoffRequired += (s, e) => ScheduleLogoffRequired?.Invoke(this, e);
             DeviceManager = new DeviceManager(centralServerManager, () => stateProvider);
+            ControlFactory = new ControlFactory(() => stateProvider);
         }
 
         public event EventHandler<ConnectionStateEventArgs> ConnectionStateChanged;
@@ -43,7 +44,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
         public event EventHandler<EventArgs> ScheduleLogoffRequired;
 
         public IDeviceManager DeviceManager { get; }
-        public IControlFactory ControlFactory => null;
+        public IControlFactory ControlFactory { get; }
         public IExporterFactory ExporterFactory => null;
 
         public AuthenticationResult Startup(string serverAddress, NetworkCredential credential, StartupMode startupMode)

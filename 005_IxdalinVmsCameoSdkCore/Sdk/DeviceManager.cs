@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Ixdalin.Vms.Client.OpClient.Ptz.PtzController.Controller;
 using Ixdalin.Vms.Frontend.OpClient.ServerManagement;
 
 namespace Ixdalin.Vms.CameoSdk.Core
@@ -66,6 +67,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
         public DeviceEntry Data => Entry;
         public int LogicalNumber => Entry.Number;
         public string EnterpriseLogicalNumber => Entry.ServerNumber + ":" + Entry.Number;
-        public IPtz Ptz => null;
+        /// <summary>Null for a camera without a dome.</summary>
+        public IPtz Ptz => Entry.Ptz ? new Ptz(PtzDome.Of(Entry.Id, Entry.PtzLockedBy), state) : null;
     }
 }
