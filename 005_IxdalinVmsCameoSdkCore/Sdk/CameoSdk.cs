@@ -37,6 +37,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
             application.ScheduleLogoffRequired += (s, e) => ScheduleLogoffRequired?.Invoke(this, e);
             DeviceManager = new DeviceManager(centralServerManager, () => stateProvider);
             ControlFactory = new ControlFactory(() => stateProvider);
+            ExporterFactory = new ExporterFactory(() => stateProvider);
         }
 
         public event EventHandler<ConnectionStateEventArgs> ConnectionStateChanged;
@@ -45,7 +46,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
 
         public IDeviceManager DeviceManager { get; }
         public IControlFactory ControlFactory { get; }
-        public IExporterFactory ExporterFactory => null;
+        public IExporterFactory ExporterFactory { get; }
 
         public AuthenticationResult Startup(string serverAddress, NetworkCredential credential, StartupMode startupMode)
         {
