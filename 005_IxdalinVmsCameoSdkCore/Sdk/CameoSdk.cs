@@ -24,8 +24,9 @@ namespace Ixdalin.Vms.CameoSdk.Core
         public CameoSdk(CameoSdkParameters parameters)
         {
             var centralServerManager = new CentralServerManager();
+            var dispatcher = new GuiThreadDispatcherWinForms();
             application = new CameoSdkApplication(new VideoSdkContextProvider(), centralServerManager,
-                new GuiThreadDispatcherWinForms(), new Pbkdf2HashEngine(), new ActorSystemProvider());
+                dispatcher, new Pbkdf2HashEngine(), new ActorSystemProvider());
             ServiceProviderSetting<StackedApplicationContextProvider>.AppContextProvider.PushContext(new[]
             {
                 new ObjectDefinition("GuiApplication", application),
@@ -36,7 +37,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
             application.ConfigurationStateChanged += (s, e) => ConfigurationStateChanged?.Invoke(this, e);
             application.ScheduleLogoffRequired += (s, e) => ScheduleLogoffRequired?.Invoke(this, e);
             DeviceManager = new DeviceManager(centralServerManager, () => stateProvider);
-            ControlFactory = new ControlFactory(() => stateProvider);
+            ControlFactory = new ControlFactory(() => stateProvider, dispatcher);
             ExporterFactory = new ExporterFactory(() => stateProvider);
         }
 

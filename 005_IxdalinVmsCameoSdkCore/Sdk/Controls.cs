@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Ixdalin.Frontend.Framework.Common;
 using Ixdalin.Vms.Client.OpClient.Ptz.PtzController.Controller;
 using Ixdalin.Vms.Client.OpClient.VideoComp;
 
@@ -11,38 +12,43 @@ namespace Ixdalin.Vms.CameoSdk.Core
     internal class ControlFactory : IControlFactory
     {
         private readonly Func<ISdkStateProvider> state;
+        private readonly IGuiThreadDispatcher dispatcher;
 
-        public ControlFactory(Func<ISdkStateProvider> state)
+        public ControlFactory(Func<ISdkStateProvider> state, IGuiThreadDispatcher dispatcher)
         {
             this.state = state;
+            this.dispatcher = dispatcher;
         }
 
         public IPlayer CreatePlayer() => ExceptionHandling.ThrowOnError(state(), () => new Player());
 
-        public IVideoCameoControl CreateLiveCameoControl() => ExceptionHandling.ThrowOnError(state(), () => new VideoCameoControl(state, null));
+        public IVideoCameoControl CreateLiveCameoControl() => ExceptionHandling.ThrowOnError(state(), () => new VideoCameoControl(state, dispatcher, null));
 
         public IVideoCameoControl CreatePlaybackCameoControl(IPlayer player)
         {
-            return ExceptionHandling.ThrowOnError(state(), () => new VideoCameoControl(state, (Player)player ?? throw new ArgumentNullException(nameof(player))));
+            return ExceptionHandling.ThrowOnError(state(), () => new VideoCameoControl(state, dispatcher, (Player)player ?? throw new ArgumentNullException(nameof(player))));
         }
     }
 
     /// <summary>
     /// A cameo showing one camera, live or following a player. Its content state goes NoCamera, Connecting, then
-    /// Live (or Playback/Paused with the player) once the stream delivers; a fisheye camera then offers dewarping.
+    /// Live (or Playback/Paused with the player) once the stream delivers (raised on the GUI thread); a fisheye
+    /// camera then offers dewarping.
     /// </summary>
     internal class VideoCameoControl : IVideoCameoControl4
     {
         private readonly Func<ISdkStateProvider> state;
+        private readonly IGuiThreadDispatcher dispatcher;
         private readonly Player player;
         private readonly FramePainter painter = new FramePainter();
         private VideoView view;
         private VideoStream stream;
         private Camera camera;
 
-        public VideoCameoControl(Func<ISdkStateProvider> state, Player player)
+        public VideoCameoControl(Func<ISdkStateProvider> state, IGuiThreadDispatcher dispatcher, Player player)
         {
             this.state = state;
+            this.dispatcher = dispatcher;
             this.player = player;
             if (player != null)
             {
@@ -99,7 +105,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
                 painter.Details = () => dome?.ToString();
                 SetState(ContentState.Connecting);
                 var opened = stream = new VideoStream(camera.NetworkAddress);
-                opened.Started += (s, e) => OnStreamStarted(opened);
+                opened.Started += (s, e) => dispatcher.BeginInvoke(() => OnStreamStarted(opened));
             });
         }
 

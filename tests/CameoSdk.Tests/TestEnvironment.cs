@@ -33,6 +33,8 @@ namespace CameoSdk.Tests
         /// <summary>The SDK as the application creates it, with a host id of its own.</summary>
         public static Ixdalin.Vms.CameoSdk.ICameoSdk CreateSdk()
         {
+            // A host without a message loop: the SDK's GUI dispatcher then runs on the thread pool.
+            SynchronizationContext.SetSynchronizationContext(null);
             return Ixdalin.Vms.CameoSdk.CameoSdkFactory.CreateSdk(new Ixdalin.Vms.CameoSdk.CameoSdkParameters
             {
                 BinPath = BinPath,
