@@ -17,19 +17,20 @@ using Xunit;
 namespace WorkstationMonitoring.Tests;
 
 /// <summary>
-/// Starts the service through Program.RunAsync (HTTPS gRPC on 5411, one-node cluster on 5398) with
-/// certificates made here, and joins one workstation node (the example's) to its cluster.
+/// Starts the service through Program.RunAsync on free ports (HTTPS gRPC; a one-node cluster whose first seed is
+/// this node) with certificates made here, and joins one workstation node (the example's) to its cluster.
 /// </summary>
 public sealed class ServiceFixture : IAsyncLifetime
 {
     private readonly CancellationTokenSource _stop = new();
     private readonly string _certificates = Directory.CreateTempSubdirectory("wm-certificates").FullName;
+    private readonly int _grpcPort = FreePort(), _akkaPort = FreePort();
     private Task? _service;
 
     public X509Certificate2 SigningCertificate { get; private set; } = null!;
     public Workstation Workstation { get; private set; } = null!;
     public TaskCompletionSource<SystemInitialized> SystemInitialized { get; } = new();
-    public GrpcChannel Channel { get; } = GrpcChannel.ForAddress("https://localhost:5411", new GrpcChannelOptions
+    public GrpcChannel Channel => field ??= GrpcChannel.ForAddress($"https://localhost:{_grpcPort}", new GrpcChannelOptions
     {
         HttpHandler = new SocketsHttpHandler { SslOptions = { RemoteCertificateValidationCallback = (_, _, _, _) => true } },
     });
@@ -44,21 +45,29 @@ public sealed class ServiceFixture : IAsyncLifetime
 
         _service = Program.RunAsync([], builder => builder.AddInMemoryCollection(new Dictionary<string, string?>
         {
-            ["GrpcSettings:TcpPortNumber"] = "5411",
-            ["ActorSystemSettings:ThisNodeAddress:Host"] = "localhost",
-            ["ActorSystemSettings:ThisNodeAddress:TcpPortNumber"] = "5398",
+            ["GrpcSettings:TcpPortNumber"] = $"{_grpcPort}",
+            ["ActorSystemSettings:FirstNodeAddress:TcpPortNumber"] = $"{_akkaPort}",
+            ["ActorSystemSettings:ThisNodeAddress:TcpPortNumber"] = $"{_akkaPort}",
             // Leaves the workstation node time to join and subscribe before the event is published.
             ["ActorSystemSettings:SystemInitializedEventPublishTimeoutSeconds"] = "12",
         }), _stop.Token);
 
-        Workstation = await Workstation.JoinAsync("akka.ssl.tcp://CentralServer@localhost:5398", Guid.NewGuid(), TimeSpan.FromSeconds(60));
+        var joining = Workstation.JoinAsync($"akka.ssl.tcp://CentralServer@localhost:{_akkaPort}", Guid.NewGuid(), TimeSpan.FromSeconds(60));
+        // A service that fails to start ends RunAsync with its error: that error is the test's failure.
+        await Task.WhenAny(joining, _service);
+        await (_service.IsCompleted ? _service : Task.CompletedTask);
+        Workstation = await joining;
         var listener = Workstation.ActorSystem.ActorOf(Props.Create(() => new Listener(SystemInitialized)));
         DistributedPubSub.Get(Workstation.ActorSystem).Mediator.Tell(new Subscribe(typeof(SystemInitialized).FullName!, listener));
     }
 
     public async Task DisposeAsync()
     {
-        await Workstation.DisposeAsync();
+        if (Workstation is not null)
+        {
+            await Workstation.DisposeAsync();
+        }
+
         _stop.Cancel();
         await _service!;
         Directory.Delete(_certificates, recursive: true);
@@ -74,6 +83,15 @@ public sealed class ServiceFixture : IAsyncLifetime
     });
 
     public static Grpc.Core.Metadata Bearer(string token) => new() { { "Authorization", "Bearer " + token } };
+
+    private static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
 
     private string MakePfx(string fileName, string subject, bool server)
     {
