@@ -79,6 +79,11 @@ namespace RestService.Tests
             };
         }
 
+        /// <summary>The Central Server stand-in, answering on <paramref name="port" />.</summary>
+        public static ServiceProcess StartCentralServer(int port)
+            => new ServiceProcess(Path.Combine(RepoRoot, "stubs", "CentralServer", "bin", "Debug", "net48", "CentralServer.exe"), NewHome(), port.ToString(),
+                "Central Server stand-in listening") { Port = port };
+
         /// <summary>Presses ENTER; true when the program then ends by itself.</summary>
         public bool Stop()
         {
