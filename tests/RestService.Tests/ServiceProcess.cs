@@ -73,10 +73,14 @@ namespace RestService.Tests
 
             var script = Run("bash", $"\"{Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "make-certificate.sh")}\" \"{Path.Combine(home, "cert")}\"", home);
             var certificate = Regex.Match(script, "IXDALIN_SERVER_CERTIFICATE=(\\S+)").Groups[1].Value;
-            return new ServiceProcess(exe, home, "/console", "'RestApiService' has started listening", ("IXDALIN_SERVER_CERTIFICATE", certificate))
+            var service = new ServiceProcess(exe, home, "/console", "'RestApiService' has started listening", ("IXDALIN_SERVER_CERTIFICATE", certificate))
             {
                 Home = home, Port = port, CertificatePath = certificate
             };
+            // Mono's listener now and then drops the very first TLS handshake after a start; one retry covers it.
+            try { Https.Send(port, HttpMethod.Get, "/", authorization: null); }
+            catch (HttpRequestException) { Thread.Sleep(500); }
+            return service;
         }
 
         /// <summary>The Central Server stand-in, answering on <paramref name="port" />.</summary>
