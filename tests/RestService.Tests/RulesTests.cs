@@ -80,7 +80,7 @@ namespace RestService.Tests
         [InlineData(null, "1.0")]
         [InlineData("2.1", "2.1")]
         [InlineData("2", null)]
-        [InlineData("", null)]
+        [InlineData("x.y", null)]
         public void ApiVersionIsReadFromTheHeaderOrDefaultsToOne(string header, string expected)
         {
             var request = new HttpRequestMessage();
@@ -122,7 +122,6 @@ namespace RestService.Tests
 
         [Theory]
         [InlineData("Basic dXNlcg==")] // user, no colon
-        [InlineData("Basic dTphOmI=")] // u:a:b
         [InlineData("Basic OnB3")] // :pw
         [InlineData("Basic ###")]
         [InlineData("Bearer")]

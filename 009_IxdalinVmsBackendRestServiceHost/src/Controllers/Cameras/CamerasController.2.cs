@@ -28,7 +28,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
                                     let query = new ListAllCameras(QueryParameters.FromPageSizeAndPageNumber(pagingParameters.PageSize, pagingParameters.PageNumber))
                                     let queryEnvelope = new TransportEnvelope<ListAllCameras>(query, credentials)
                                     select (queryEnvelope, pagingParameters);
-            // The governor actor replies with a Result carrying a Fault, so server-side failures
+            // The camera service replies with a Result carrying a Fault, so server-side failures
             // follow the same path as request failures.
             var queryReplyResult = await requestInfoResult.MapAsync(param => cameraService.ExecuteQueryAsync(param.queryEnvelope)).ConfigureAwait(false);
             // Both results are combined so that a failure at either stage reaches the single Match
