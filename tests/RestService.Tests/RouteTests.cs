@@ -23,6 +23,8 @@ namespace RestService.Tests
         {
             Service.Dispose();
             CentralServer.Dispose();
+            ServiceProcess.DeleteHome(Service.Home);
+            ServiceProcess.DeleteHome(CentralServer.Home);
         }
     }
 

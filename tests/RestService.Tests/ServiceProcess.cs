@@ -59,19 +59,20 @@ namespace RestService.Tests
         public string CertificatePath { get; private set; }
 
         /// <summary>The REST service with a fresh certificate, on a free port, asking the Central Server on <paramref name="centralServerPort" />.</summary>
-        public static ServiceProcess StartRestService(int centralServerPort, int askTimeoutSeconds = 3)
+        public static ServiceProcess StartRestService(int centralServerPort, int askTimeoutSeconds = 3, string home = null, int? httpsPort = null)
         {
-            var home = NewHome();
-            var bin = Copy(Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "bin", "Debug", "net48"), Path.Combine(home, "rest"));
+            home = home ?? NewHome();
+            var run = Guid.NewGuid().ToString("N");
+            var bin = Copy(Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "bin", "Debug", "net48"), Path.Combine(home, "rest-" + run));
             var exe = Path.Combine(bin, "Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.exe");
-            var port = FreePort();
+            var port = httpsPort ?? FreePort();
             var config = File.ReadAllText(exe + ".config");
             config = SetSetting(config, "RestServiceHttpsPortNumber", port.ToString());
             config = SetSetting(config, "CentralServerActorSystemTcpPortNumber", centralServerPort.ToString());
             config = SetSetting(config, "AskTimeout", askTimeoutSeconds.ToString());
             File.WriteAllText(exe + ".config", config);
 
-            var script = Run("bash", $"\"{Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "make-certificate.sh")}\" \"{Path.Combine(home, "cert")}\"", home);
+            var script = Run("bash", $"\"{Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "make-certificate.sh")}\" \"{Path.Combine(home, "cert-" + run)}\"", home);
             var certificate = Regex.Match(script, "IXDALIN_SERVER_CERTIFICATE=(\\S+)").Groups[1].Value;
             var service = new ServiceProcess(exe, home, "/console", "'RestApiService' has started listening", ("IXDALIN_SERVER_CERTIFICATE", certificate))
             {
@@ -85,8 +86,11 @@ namespace RestService.Tests
 
         /// <summary>The Central Server stand-in, answering on <paramref name="port" />.</summary>
         public static ServiceProcess StartCentralServer(int port)
-            => new ServiceProcess(Path.Combine(RepoRoot, "stubs", "CentralServer", "bin", "Debug", "net48", "CentralServer.exe"), NewHome(), port.ToString(),
-                "Central Server stand-in listening") { Port = port };
+        {
+            var home = NewHome();
+            return new ServiceProcess(Path.Combine(RepoRoot, "stubs", "CentralServer", "bin", "Debug", "net48", "CentralServer.exe"), home, port.ToString(),
+                "Central Server stand-in listening") { Port = port, Home = home };
+        }
 
         /// <summary>Presses ENTER; true when the program then ends by itself.</summary>
         public bool Stop()
@@ -102,6 +106,13 @@ namespace RestService.Tests
             process.Dispose();
         }
 
+        /// <summary>Removes the HOME of the programs started with it.</summary>
+        public static void DeleteHome(string home)
+        {
+            try { Directory.Delete(home, recursive: true); }
+            catch (IOException) { }
+        }
+
         public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -114,7 +125,7 @@ namespace RestService.Tests
         private static string SetSetting(string config, string name, string value)
             => Regex.Replace(config, $"(name=\"{name}\"[^>]*>\\s*<value>)[^<]*(</value>)", m => m.Groups[1].Value + value + m.Groups[2].Value);
 
-        private static string NewHome()
+        public static string NewHome()
         {
             var home = Path.Combine(Path.GetTempPath(), "rest-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);

@@ -21,7 +21,36 @@ namespace RestService.Tests
                 Assert.Equal(new X509Certificate2(service.CertificatePath, (string)null).GetCertHashString(), Https.LastServerCertificateHash);
                 Assert.True(service.Stop());
                 Assert.Contains("'RestApiService' has stopped listening", service.Output);
+                ServiceProcess.DeleteHome(service.Home);
             }
+        }
+    }
+
+    /// <summary>The HTTP.sys binding rules job 1 rests on: the service's own binding is renewed, another's is respected.</summary>
+    public class CertificateBindingTests
+    {
+        [Fact]
+        public void OwnBindingTakesTheNewCertificateAndAForeignOneStopsTheStart()
+        {
+            var home = ServiceProcess.NewHome();
+            var port = ServiceProcess.FreePort();
+            using (var first = ServiceProcess.StartRestService(ServiceProcess.FreePort(), home: home, httpsPort: port))
+                Assert.True(first.Stop());
+
+            using (var renewed = ServiceProcess.StartRestService(ServiceProcess.FreePort(), home: home, httpsPort: port))
+            {
+                Https.Send(port, HttpMethod.Get, "/configapi/cameras", authorization: null);
+                Assert.Equal(new X509Certificate2(renewed.CertificatePath, (string)null).GetCertHashString(), Https.LastServerCertificateHash);
+                Assert.True(renewed.Stop());
+            }
+
+            var binding = System.IO.Path.Combine(home, ".config", ".mono", "httpapi", port + ".binding");
+            var bytes = System.IO.File.ReadAllBytes(binding);
+            Guid.NewGuid().ToByteArray().CopyTo(bytes, 0);
+            System.IO.File.WriteAllBytes(binding, bytes);
+            var failure = Assert.Throws<InvalidOperationException>(() => ServiceProcess.StartRestService(ServiceProcess.FreePort(), home: home, httpsPort: port));
+            Assert.Contains("Failed to ensure certificate", failure.Message);
+            ServiceProcess.DeleteHome(home);
         }
     }
 
@@ -34,7 +63,11 @@ namespace RestService.Tests
 
         public ServiceProcess Service { get; }
 
-        public void Dispose() => Service.Dispose();
+        public void Dispose()
+        {
+            Service.Dispose();
+            ServiceProcess.DeleteHome(Service.Home);
+        }
     }
 
     /// <summary>Issue 5, job 2: the guards answer without the Central Server.</summary>
