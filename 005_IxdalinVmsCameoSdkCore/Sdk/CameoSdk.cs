@@ -14,7 +14,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
     /// <summary>
     /// The SDK instance: builds the application over the server-management layer and puts it into the IoC
     /// context as "GuiApplication" (with the plain proxy factory that the wired decorator wraps). Every call
-    /// after the last Shutdown throws CameoSdkShutdownException; Startup may begin anew.
+    /// after the Shutdown of a successful Startup throws CameoSdkShutdownException; Startup may begin anew.
     /// </summary>
     internal class CameoSdk : ICameoSdk
     {
@@ -51,6 +51,8 @@ namespace Ixdalin.Vms.CameoSdk.Core
 
         public AuthenticationResult Startup(string serverAddress, NetworkCredential credential, StartupMode startupMode)
         {
+            // While starting, the SDK is not stopped: handlers of the state events may call it.
+            stateProvider = null;
             return ExceptionHandling.ThrowOnError(null, () =>
             {
                 var result = application.Startup(serverAddress, credential, startupMode);

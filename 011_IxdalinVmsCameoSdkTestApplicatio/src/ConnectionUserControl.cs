@@ -81,6 +81,14 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
                 Sdk = sdk;
                 Parameters = parameters;
                 Sdk.ConnectionStateChanged += SdkConnectionStateChanged;
+                Sdk.ScheduleLogoffRequired += (s, e) => SdkStopped("The logon schedule has ended: logged off.");
+                Sdk.ConfigurationStateChanged += (s, e) =>
+                {
+                    if (e.ConfigurationState == ConfigurationState.ConfigChanged)
+                    {
+                        SdkStopped("The configuration of " + e.ServerAddress + " has changed: logged off.");
+                    }
+                };
             }
 
             serverAddress = textBoxServer.Text;
@@ -115,6 +123,25 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             if (e.ServerAddress == serverAddress && e.ConnectionState == ServerConnectionState.Connected)
             {
                 SdkConnectionStateOnline?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        /// <summary>The SDK shut itself down: shown as a log off.</summary>
+        private void SdkStopped(string reason)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(() => SdkStopped(reason)));
+                return;
+            }
+
+            Logger.Log(reason);
+            if (connected)
+            {
+                connected = false;
+                labelState.Text = reason;
+                UpdateState();
+                ConnectionStateChanged?.Invoke(this, new ConnectionStateChangedEventArgs(false));
             }
         }
 

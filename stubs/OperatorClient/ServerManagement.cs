@@ -1,7 +1,8 @@
 // Stand-in for the operator client's server-management layer (CentralServerManager, the proxies and clients it
 // hands out) and for the central server it talks to. The server is the data file central-server.xml beside this
 // assembly; an address that does not name this machine is not reachable. Logon checks the user's password and
-// group permission/schedule; a successful sync caches the server's elements (without passwords) on disk for
+// group permission/schedule (verified again each minute); a changed data file restarts the client as a new
+// configuration would; a successful sync caches the server's elements (without passwords) on disk for
 // offline logon.
 using System;
 using System.Collections.Generic;
@@ -122,7 +123,10 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
 
     public class CentralServerManager
     {
-        private readonly XDocument server;
+        private XDocument server;
+        private readonly string dataFile;
+        private Timer scheduleVerifier, configChangePoller;
+        private Guid logonGroup;
         private readonly List<ServerProxy> servers = new List<ServerProxy>();
         private ServerProxy mainServer;
         private Func<CancellationToken> cancellationToken;
@@ -137,6 +141,7 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
 
         public CentralServerManager(string dataFile)
         {
+            this.dataFile = dataFile;
             server = XDocument.Load(dataFile);
         }
 
@@ -162,6 +167,7 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
         public void SetNewMainServer(string address, Func<CancellationToken> token)
         {
             cancellationToken = token;
+            server = XDocument.Load(dataFile);
             mainServer = new ServerProxy { ServerName = address, ServerId = Guid.Parse(Server(true).Attribute("id").Value) };
             lock (servers)
             {
@@ -262,7 +268,13 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
         public bool ContinueLogonWithScheduleCheck(UserCredentials credentials, Guid firstUserGroupId, string firstUserName,
             Guid fourEyesPairGroupGuid, bool isLdapUser, Guid userProfileId)
         {
-            var group = elements.Root.Elements("userGroup").FirstOrDefault(g => Guid.Parse(g.Attribute("id").Value) == firstUserGroupId);
+            logonGroup = firstUserGroupId;
+            return IsWithinSchedule(firstUserGroupId);
+        }
+
+        private bool IsWithinSchedule(Guid groupId)
+        {
+            var group = elements?.Root.Elements("userGroup").FirstOrDefault(g => Guid.Parse(g.Attribute("id").Value) == groupId);
             if (group == null || !((string)group.Attribute("permissions")).Split(',').Contains("Logon"))
             {
                 return false;
@@ -305,12 +317,37 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
             }
         }
 
+        /// <summary>Once a minute: outside the logged-on group's schedule the handler is told to log off.</summary>
         public void StartScheduleVerifier(IScheduleVerifierLogOffHandler handler)
         {
+            scheduleVerifier = new Timer(_ =>
+            {
+                if (elements != null && !IsWithinSchedule(logonGroup))
+                {
+                    scheduleVerifier?.Dispose();
+                    handler.LogOffRequired("The logon schedule has ended.");
+                }
+            }, null, 60000, 60000);
         }
 
+        /// <summary>Every two seconds while online: a changed data file is a new configuration, which restarts.</summary>
         public void StartConfigChangePoller(IConfigChangeRestartHandler handler)
         {
+            if (!online)
+            {
+                return;
+            }
+
+            var version = File.GetLastWriteTimeUtc(dataFile);
+            configChangePoller = new Timer(_ =>
+            {
+                if (File.GetLastWriteTimeUtc(dataFile) != version)
+                {
+                    configChangePoller?.Dispose();
+                    const string message = "The configuration of the server has changed.";
+                    handler.Restart(mainServer, !handler.IsRestartAllowed(mainServer, message), message);
+                }
+            }, null, 2000, 2000);
         }
 
         public ICentralServerProxyInfo TryGetServer(string address)
@@ -321,6 +358,8 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
         /// <summary>Ends the session and disconnects every server; they stay listed until the next main server is set.</summary>
         public void Cleanup()
         {
+            scheduleVerifier?.Dispose();
+            configChangePoller?.Dispose();
             online = false;
             elements = null;
             if (mainServer != null)

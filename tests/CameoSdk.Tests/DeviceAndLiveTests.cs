@@ -75,8 +75,9 @@ namespace CameoSdk.Tests
             Assert.NotEqual(plain.GetPixel(213, 240), ((Bitmap)snapshot.Image).GetPixel(213, 240));
             cameo.SetCamera(null);
             Assert.Equal(ContentState.NoCamera, cameo.ContentState);
+            var entrance = Camera(sdk, "Entrance");
             sdk.Shutdown();
-            Assert.Throws<CameoSdkShutdownException>(() => cameo.SetCamera(Camera(LoggedOn(), "Entrance")));
+            Assert.Throws<CameoSdkShutdownException>(() => cameo.SetCamera(entrance));
         }
     }
 }

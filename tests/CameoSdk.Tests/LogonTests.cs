@@ -99,9 +99,25 @@ namespace CameoSdk.Tests
             Assert.Equal("NoConfigAvailable", string.Join(",", configuration));
             Assert.Throws<CameoSdkShutdownException>(() => sdk.DeviceManager.GetDevices<IDevice>());
             Assert.Throws<CameoSdkShutdownException>(() => sdk.Shutdown());
+            // As the application's device list does, a state handler calls the SDK while it starts again.
+            sdk.ConnectionStateChanged += (s, e) => { if (e.ConnectionState == ServerConnectionState.Connected) sdk.DeviceManager.GetDevices<IDevice>(); };
             Assert.Equal(AuthenticationResult.Succeeded, TestEnvironment.Logon(sdk, "admin", "Admin#1"));
             Assert.Equal(5, sdk.DeviceManager.GetDevices<IDevice>().Count());
             sdk.Shutdown();
+        }
+
+        [Fact]
+        public void AChangedServerConfigurationShutsTheSdkDown()
+        {
+            var sdk = TestEnvironment.CreateSdk();
+            var changed = new System.Threading.ManualResetEventSlim();
+            sdk.ConfigurationStateChanged += (s, e) => { if (e.ConfigurationState == ConfigurationState.ConfigChanged) changed.Set(); };
+            Assert.Equal(AuthenticationResult.Succeeded, TestEnvironment.Logon(sdk, "admin", "Admin#1"));
+
+            System.IO.File.SetLastWriteTimeUtc(System.IO.Path.Combine(TestEnvironment.BinPath, "central-server.xml"), DateTime.UtcNow);
+
+            Assert.True(changed.Wait(TimeSpan.FromSeconds(10)));
+            DeviceAndLiveTests.WaitFor(() => Record.Exception(() => sdk.DeviceManager.GetDevices<IDevice>()) is CameoSdkShutdownException);
         }
 
         [Fact]

@@ -43,7 +43,8 @@ namespace CameoSdk.Tests
         [Fact]
         public void PlayerNeverRunsPastNowAndRefusesANonPositiveSpeed()
         {
-            var player = LoggedOn().ControlFactory.CreatePlayer();
+            var sdk = LoggedOn();
+            var player = sdk.ControlFactory.CreatePlayer();
             player.Seek(DateTime.UtcNow.AddSeconds(-1));
             player.Speed = 100;
             player.Play();
@@ -51,6 +52,7 @@ namespace CameoSdk.Tests
 
             Assert.InRange(player.CurrentTime, DateTime.UtcNow.AddSeconds(-1), DateTime.UtcNow);
             Assert.Throws<ArgumentOutOfRangeException>(() => player.Speed = 0);
+            sdk.Shutdown();
         }
 
         private static (ExportCompleteEventArgs Result, List<int> Progress) Export(IExporter exporter, ICameoSdk sdk, DateTime start, DateTime end, string folder,
@@ -91,6 +93,7 @@ namespace CameoSdk.Tests
             Assert.Equal(progress.OrderBy(p => p), progress);
             Assert.Equal(100, progress.Last());
             Assert.Equal(new[] { "Export_1_Entrance.mp4", "Export_1_Gate dome.mp4" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
+            sdk.Shutdown();
         }
 
         [Fact]
@@ -109,6 +112,7 @@ namespace CameoSdk.Tests
             Assert.Equal(2, unwritable.Failed.Count);
             Assert.Equal(2, backward.Failed.Count);
             Assert.Empty(Directory.GetFiles(folder));
+            sdk.Shutdown();
         }
     }
 }
