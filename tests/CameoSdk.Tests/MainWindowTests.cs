@@ -11,7 +11,7 @@ namespace CameoSdk.Tests
         private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
         [Fact]
-        public void MainWindowOpensWithItsTabsAndLogsOnAndOff()
+        public void MainWindowOpensWithItsTabsLogsOnAndOffAndClosingLogsOff()
         {
             TestEnvironment.EnsureDisplay();
             using (var form = new MainForm())
@@ -38,7 +38,11 @@ namespace CameoSdk.Tests
                 connection.Shutdown();
                 Assert.False(licences.Enabled);
                 Assert.Empty(Find<ListBox>(form, "listBoxDevices").Items);
+
+                // Logged on again, closing the window logs off.
+                Assert.Equal(Ixdalin.HostApplication.Api.AuthenticationResult.Succeeded, connection.Connect());
                 form.Close();
+                Assert.Throws<Ixdalin.Vms.CameoSdk.CameoSdkShutdownException>(() => connection.Sdk.DeviceManager.GetDevices<Ixdalin.Vms.CameoSdk.IDevice>());
             }
         }
     }
