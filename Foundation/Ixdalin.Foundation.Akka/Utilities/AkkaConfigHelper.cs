@@ -8,7 +8,11 @@ using Ixdalin.Foundation.Core.Security.Certificates;
 
 namespace Ixdalin.Foundation.Akka.Utilities
 {
-    /// <summary>Builds the cluster configuration of a node: akka.hocon with this node's port, seeds, SSL certificate and logger.</summary>
+    /// <summary>
+    /// Builds the cluster configuration of a node: akka.hocon with this node's port, seeds, SSL certificate and logger.
+    /// The application's own <c>akka</c> section (app.config on .NET Framework, read by <c>ConfigurationFactory.Load()</c>)
+    /// takes precedence over akka.hocon, so a platform can e.g. turn SSL off; without one nothing changes.
+    /// </summary>
     public static class AkkaConfigHelper
     {
         /// <summary>Set it before any actor system is created; every later load logs through it.</summary>
@@ -30,7 +34,10 @@ namespace Ixdalin.Foundation.Akka.Utilities
                            $"akka.cluster.seed-nodes = [{seeds}]\n" +
                            (loggerType is null ? string.Empty : $"akka.loggers = [{Quote(loggerType)}]\n");
                 Logger.LogInfo($"Akka node on port {port} with seed nodes [{seeds}] and certificate '{certificate.FilePath}'");
-                return Result.FromValue<Config, Fault>(ConfigurationFactory.ParseString(node).WithFallback(ConfigurationFactory.ParseString(ReadBaseConfig())));
+                var config = ConfigurationFactory.ParseString(node)
+                                                 .WithFallback(ConfigurationFactory.Load())
+                                                 .WithFallback(ConfigurationFactory.ParseString(ReadBaseConfig()));
+                return Result.FromValue<Config, Fault>(config);
             }
             catch (Exception exception) when (!exception.IsCritical())
             {
