@@ -39,8 +39,6 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             FormClosed += (s, e) => cameos.Clear();
         }
 
-        public int CameoCount => cameos.Count;
-
         /// <summary>Lists the SDK's cameras; false without an SDK or when they cannot be read.</summary>
         public bool Init(ICameoSdk cameoSdk)
         {

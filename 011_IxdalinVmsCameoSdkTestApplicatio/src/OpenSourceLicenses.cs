@@ -9,8 +9,6 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         public OpenSourceLicenses(string binPath)
         {
             LicenseLoader.LoadLicenses(binPath, out string licensesText, out string licensesPathInfo);
-            LicensesText = licensesText;
-            PathInfo = licensesPathInfo;
             var close = new Button { Text = "Close", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK };
             Controls.Add(new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill, Text = licensesText.Replace("\n", "\r\n").Replace("\r\r", "\r") });
             Controls.Add(new Label { Text = licensesPathInfo, Dock = DockStyle.Top, Height = 30 });
@@ -19,9 +17,5 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             Text = "Open-source licences";
             ClientSize = new Size(600, 400);
         }
-
-        public string LicensesText { get; }
-
-        public string PathInfo { get; }
     }
 }

@@ -21,8 +21,6 @@ namespace Ixdalin.Foundation.Core
 
         public bool IsSome { get; }
 
-        public bool IsNone => !IsSome;
-
         public Opt<R> Map<R>(Func<T, R> map)
         {
             if (!IsSome)

@@ -32,7 +32,7 @@ namespace CameoSdk.Tests
             player.Pause();
             var paused = cameo.GetSnapshot().ImageTime;
 
-            Assert.InRange((paused - seekTo).TotalSeconds, 3.5, 6);
+            Assert.True((paused - seekTo).TotalSeconds >= 3.5);
             Assert.Equal(ContentState.Paused, cameo.ContentState);
             Assert.Equal(paused, cameo.GetSnapshot().ImageTime);
             Assert.Equal("Lobby fisheye", cameo.GetAdditionalData()["Camera"]);

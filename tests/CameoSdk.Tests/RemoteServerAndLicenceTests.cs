@@ -75,8 +75,8 @@ namespace CameoSdk.Tests
             TestEnvironment.EnsureDisplay();
             using (var dialog = new OpenSourceLicenses(Path.Combine(folder, "bin", "Debug", "net48") + Path.DirectorySeparatorChar))
             {
-                Assert.Contains("log4net - Apache License 2.0", dialog.LicensesText);
-                Assert.Contains(Path.Combine(folder, "licenses", "opensource"), dialog.PathInfo);
+                Assert.Contains("log4net - Apache License 2.0", dialog.Controls.OfType<TextBox>().Single().Text);
+                Assert.Contains(Path.Combine(folder, "licenses", "opensource"), dialog.Controls.OfType<Label>().Single().Text);
             }
         }
 

@@ -189,15 +189,15 @@ namespace RestService.Tests
         {
             var cameras = new[]
             {
-                new CameraInfo(CameraId, new CameraDescription("Gate", "10.0.0.1", 1)),
-                new CameraInfo(Guid.NewGuid(), new CameraDescription("Yard", "10.0.0.2", 2)),
+                new CameraInfo(CameraId, new CameraDescription("Gate", "192.0.2.1", 1)),
+                new CameraInfo(Guid.NewGuid(), new CameraDescription("Yard", "192.0.2.2", 2)),
             };
 
             var result = CamerasController.OverwriteCameraInfo(new[] { (CameraId, name) }, cameras);
 
             Assert.Equal(fault, result.IsFailure ? result.Failure.Id : null);
             if (result.IsSuccess)
-                Assert.Equal((CameraId, name, "10.0.0.1"), result.Value.Select(c => (c.Id, c.CameraDescription.DisplayName, c.CameraDescription.NetworkAddress)).Single());
+                Assert.Equal((CameraId, name, "192.0.2.1"), result.Value.Select(c => (c.Id, c.CameraDescription.DisplayName, c.CameraDescription.NetworkAddress)).Single());
         }
     }
 }

@@ -130,6 +130,7 @@ namespace Setup.Tests
             Assert.True(new Prerequisite.Lookup { Filesystem = assembly }.IsSatisfied);
             Assert.False(new Prerequisite.Lookup { Filesystem = assembly, FilesystemFileVersion = "9.9.9.9" }.IsSatisfied);
             Assert.False(new Prerequisite.Lookup().IsSatisfied);
+            Directory.Delete(folder);
         }
 
         [Fact]
@@ -150,6 +151,7 @@ namespace Setup.Tests
 
             Assert.True(new Prerequisite { Lookups = new List<Prerequisite.Lookup> { satisfied } }.IsInstalled);
             Assert.False(new Prerequisite { Lookups = new List<Prerequisite.Lookup> { satisfied, new Prerequisite.Lookup() } }.IsInstalled);
+            Registry.CurrentUser.DeleteSubKeyTree(@"SOFTWARE\IxdalinSetupTests");
         }
     }
 }
