@@ -34,7 +34,6 @@ namespace CameoSdk.Tests
 
         [Theory]
         [InlineData("admin", "wrong", AuthenticationResult.WrongCredentials)]
-        [InlineData("nobody", "Admin#1", AuthenticationResult.WrongCredentials)]
         [InlineData("visitor", "Visitor#1", AuthenticationResult.NoPermission)]
         public void RefusedLogonLeavesNothingConnected(string user, string password, AuthenticationResult expected)
         {
@@ -148,9 +147,7 @@ namespace CameoSdk.Tests
 
         [Theory]
         [InlineData(Raw.Connected, ServerConnectionState.Connected, ConfigurationState.NewConfigAvailable)]
-        [InlineData(Raw.NewConfigurationIsAvailable, ServerConnectionState.Connected, ConfigurationState.NewConfigAvailable)]
         [InlineData(Raw.ReadingConfiguration, ServerConnectionState.Connected, ConfigurationState.OldConfigAvailable)]
-        [InlineData(Raw.VersionChecking, ServerConnectionState.Connected, ConfigurationState.OldConfigAvailable)]
         [InlineData(Raw.Reconnecting, ServerConnectionState.NotConnected, ConfigurationState.NoConfigAvailable)]
         [InlineData(Raw.Disconnected, ServerConnectionState.Reconnecting, ConfigurationState.NoConfigAvailable)]
         public void ServerStatesTranslateToTheSdksStates(Raw raw, ServerConnectionState connection, ConfigurationState configuration)

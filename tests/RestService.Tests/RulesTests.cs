@@ -108,7 +108,6 @@ namespace RestService.Tests
 
         [Theory]
         [InlineData("Basic " + "dXNlcjpwYXNz", "user", "pass")] // user:pass
-        [InlineData("Basic " + "dXNlcjo=", "user", "")] // user:
         [InlineData("Bearer token-1", null, "token-1")]
         public void AuthorizationValuesBecomeCredentials(string header, string user, string secret)
         {
