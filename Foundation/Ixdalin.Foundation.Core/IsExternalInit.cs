@@ -1,9 +1,0 @@
-#if !NET5_0_OR_GREATER
-namespace System.Runtime.CompilerServices
-{
-    /// <summary>Lets net48 compile records and init accessors.</summary>
-    internal static class IsExternalInit
-    {
-    }
-}
-#endif
