@@ -37,6 +37,8 @@ public sealed class ServiceFixture : IAsyncLifetime
 
     public GrpcService.WorkstationMonitoringClient Client => new(Channel);
 
+    public string SeedAddress => $"akka.ssl.tcp://CentralServer@localhost:{_akkaPort}";
+
     public async Task InitializeAsync()
     {
         Environment.SetEnvironmentVariable(CertificateHelper.ServerCertificateVariable, MakePfx("server.pfx", "CN=localhost", server: true));
@@ -52,7 +54,7 @@ public sealed class ServiceFixture : IAsyncLifetime
             ["ActorSystemSettings:SystemInitializedEventPublishTimeoutSeconds"] = "12",
         }), _stop.Token);
 
-        var joining = Workstation.JoinAsync($"akka.ssl.tcp://CentralServer@localhost:{_akkaPort}", Guid.NewGuid(), TimeSpan.FromSeconds(60));
+        var joining = Workstation.JoinAsync(SeedAddress, Guid.NewGuid(), TimeSpan.FromSeconds(60));
         // A service that fails to start ends RunAsync with its error: that error is the test's failure.
         await Task.WhenAny(joining, _service);
         await (_service.IsCompleted ? _service : Task.CompletedTask);

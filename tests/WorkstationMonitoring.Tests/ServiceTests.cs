@@ -5,6 +5,7 @@ using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Messages.Commands;
 using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Messages.Events;
 using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Messages.Queries;
 using Ixdalin.Vms.WorkstationMonitoring.Infrastructure.DomainModel.Services;
+using WorkstationMonitoring.Example;
 using Xunit;
 using Domain = Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages;
 using DomainEvents = Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages.Events;
@@ -163,6 +164,16 @@ public class ServiceTests : IClassFixture<ServiceFixture>
             Assert.True((await workstation.UpdateSessionsAsync(new Dictionary<Guid, Domain.SessionInfo> { [second] = DomainTests.NewSessionInfo("second") })).Result.IsSuccess);
             var sessions = (await QueryAsync(Read)).Result.SessionGroups[workstation.SessionGroupId.ToString()].SessionInfos;
             Assert.Equal(new[] { second.ToString() }, sessions.Keys);
+
+            // A second workstation registers its own group and asks the cluster for all groups (as the example does).
+            await using (var other = await Workstation.JoinAsync(_service.SeedAddress, Guid.NewGuid(), TimeSpan.FromSeconds(60)))
+            {
+                Assert.True((await other.UpdateSessionsAsync(new Dictionary<Guid, Domain.SessionInfo> { [Guid.NewGuid()] = DomainTests.NewSessionInfo("other") })).Result.IsSuccess);
+                var groups = (await other.Port.HandleQueryAsync(Domain.Queries.GetSessionGroups.New())).Result.OrElseThrow();
+                Assert.Contains(workstation.SessionGroupId, groups.Keys);
+                Assert.Contains(other.SessionGroupId, groups.Keys);
+                Assert.True((await other.UnregisterAsync()).Result.IsSuccess);
+            }
 
             Assert.True((await workstation.UnregisterAsync()).Result.IsSuccess);
             Assert.False((await QueryAsync(Read)).Result.SessionGroups.ContainsKey(workstation.SessionGroupId.ToString()));

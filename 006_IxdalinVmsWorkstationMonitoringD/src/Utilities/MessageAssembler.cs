@@ -95,7 +95,7 @@ public static class MessageAssembler
                 entry => entry.Key,
                 entry => ToMessageModuleInfo(entry.Value)),
             clientInfo.KeyOfMainModule,
-            clientInfo.Metadata);
+            clientInfo.Metadata.ToDictionary(entry => entry.Key, entry => entry.Value));
     }
 
     public static MessageTypes.UserInfo ToMessageUserInfo(this UserInfo userInfo)
@@ -112,7 +112,7 @@ public static class MessageAssembler
             workstationInfo.DisplayName,
             workstationInfo.DnsHostName,
             workstationInfo.DomainName,
-            workstationInfo.IpAddresses.Select(ipAddress => ipAddress.ToString()),
+            workstationInfo.IpAddresses.Select(ipAddress => ipAddress.ToString()).ToArray(),
             workstationInfo.TimeZoneInfo.Map(tzi => tzi.ToMessage()).ValueOrElse(string.Empty));
     }
 }
