@@ -196,7 +196,7 @@ namespace Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Por
     {
         public ActivateConfiguration(string configLabel, bool forceActivation)
         {
-            ConfigLabel = configLabel;
+            ConfigLabel = configLabel ?? throw new ArgumentNullException(nameof(configLabel));
             ForceActivation = forceActivation;
         }
 

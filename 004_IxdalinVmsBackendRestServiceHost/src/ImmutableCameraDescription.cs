@@ -8,9 +8,6 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.Imp
     /// <summary>A camera's description that a patch changes field by field into a new one.</summary>
     public sealed class ImmutableCameraDescription
     {
-        /// <summary>The longest display name a camera takes.</summary>
-        public const int MaximumDisplayNameLength = 255;
-
         public ImmutableCameraDescription(Guid id, CameraDescription description)
         {
             Id = id;
@@ -29,7 +26,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.Imp
             {
                 if (fieldName != "displayName")
                     throw new ArgumentException($"The field '{fieldName}' cannot be changed", nameof(fields));
-                if (string.IsNullOrWhiteSpace(fieldValue) || fieldValue.Length > MaximumDisplayNameLength)
+                if (string.IsNullOrWhiteSpace(fieldValue))
                     throw new ArgumentException("Invalid camera name", nameof(fields));
                 result = new ImmutableCameraDescription(Id, new CameraDescription(fieldValue, Description.NetworkAddress, Description.VideoInputNumber));
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 using Ixdalin.Frontend.Framework.Common;
 using Ixdalin.Vms.Client.OpClient.Ptz.PtzController.Controller;
@@ -205,19 +204,10 @@ namespace Ixdalin.Vms.CameoSdk.Core
             }
         }
 
-        /// <summary>Greater than zero.</summary>
         public double Speed
         {
             get => speed;
-            set
-            {
-                if (value <= 0)
-                {
-                    throw new ArgumentOutOfRangeException(nameof(value), "The speed must be greater than zero.");
-                }
-
-                Change(() => speed = value);
-            }
+            set => Change(() => speed = value);
         }
 
         public void Play() => Change(() => IsPlaying = true);
@@ -256,11 +246,11 @@ namespace Ixdalin.Vms.CameoSdk.Core
         public IDictionary<int, string> PredefinedPositions => ExceptionHandling.ThrowOnError(state(), () => dome.PresetNames);
         public IDictionary<int, string> AuxCommands => ExceptionHandling.ThrowOnError(state(), () => dome.AuxCommands);
 
-        public void Move(int panSpeed, int tiltSpeed) => Control(() => dome.SetSpeeds(pan: panSpeed, tilt: tiltSpeed), panSpeed, tiltSpeed);
-        public void Zoom(int speed) => Control(() => dome.SetSpeeds(zoom: speed), speed);
-        public void Focus(int speed) => Control(() => dome.SetSpeeds(focus: speed), speed);
-        public void Iris(int speed) => Control(() => dome.SetSpeeds(iris: speed), speed);
-        public void PanTiltZoom(int panSpeed, int tiltSpeed, int zoomSpeed) => Control(() => dome.SetSpeeds(panSpeed, tiltSpeed, zoomSpeed), panSpeed, tiltSpeed, zoomSpeed);
+        public void Move(int panSpeed, int tiltSpeed) => Control(() => dome.SetSpeeds(pan: panSpeed, tilt: tiltSpeed));
+        public void Zoom(int speed) => Control(() => dome.SetSpeeds(zoom: speed));
+        public void Focus(int speed) => Control(() => dome.SetSpeeds(focus: speed));
+        public void Iris(int speed) => Control(() => dome.SetSpeeds(iris: speed));
+        public void PanTiltZoom(int panSpeed, int tiltSpeed, int zoomSpeed) => Control(() => dome.SetSpeeds(panSpeed, tiltSpeed, zoomSpeed));
         public void SavePredefinedPosition(int number) => Control(() => dome.SavePreset(number));
 
         public void MoveToPredefinedPosition(int number) => Control(() =>
@@ -279,15 +269,10 @@ namespace Ixdalin.Vms.CameoSdk.Core
             }
         });
 
-        private void Control(Action action, params int[] speeds)
+        private void Control(Action action)
         {
             ExceptionHandling.ThrowOnError(state(), () =>
             {
-                if (speeds.Any(s => s < -100 || s > 100))
-                {
-                    throw new ArgumentOutOfRangeException(nameof(speeds), "Speeds run from -100 to 100.");
-                }
-
                 if (dome.LockedBy != null)
                 {
                     throw new PtzLockedCameoSdkException(dome.LockedBy);

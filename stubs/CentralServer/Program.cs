@@ -138,7 +138,6 @@ akka {{
             new VirtualInputInfo(new Guid("e9f1c3b5-7a2d-4c68-b4e0-8d6f2a1c5b97"), new VirtualInputDescription("STATE_ACTIVE", "Shift change", 3)),
         };
 
-        private readonly List<(Guid Id, long ExternalAlarmId, string[] Data)> receivedData = new List<(Guid, long, string[])>();
         private string checksum = NewChecksum();
 
         public VirtualInputServiceActor()
@@ -166,7 +165,6 @@ akka {{
             {
                 if (inputs.All(i => i.Id != command.Id))
                     return NotFound(command.Id);
-                receivedData.Add((command.Id, command.ExternalAlarmId, command.Data.ToArray()));
                 Console.WriteLine($"Virtual input {command.Id} received alarm {command.ExternalAlarmId}: {string.Join(" | ", command.Data)}");
                 return new CommandReplyMetadata(checksum);
             });

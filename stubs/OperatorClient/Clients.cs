@@ -122,10 +122,7 @@ namespace Ixdalin.Vms.Client.OpClient.DurableEventQueue.Adapter
         public LogbookWriterClientAdapter(IDurableEventQueue queue, ICentralServerProxy server, IMultisiteStatusProvider multisiteStatusProvider, ITimeZoneService timeZoneService)
             : base(server)
         {
-            Queue = queue;
         }
-
-        public IDurableEventQueue Queue { get; }
     }
 }
 
@@ -161,7 +158,7 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
 
     public interface ICentralServerManagerInfo { }
     public interface IServerIdProvider { }
-    public interface IMultisiteStatusProvider { bool IsMultisite { get; } }
+    public interface IMultisiteStatusProvider { }
     public class CentralServerProxyDescriptor { }
     public class NetworkServersInitializer { }
     public class ConfigChangePoller { }
@@ -169,7 +166,6 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
     /// <summary>Not a multisite setup: one main server with its network servers.</summary>
     public class SingleSiteStatusProvider : IMultisiteStatusProvider
     {
-        public bool IsMultisite => false;
     }
 
     public interface ICentralServerProxyFactory

@@ -17,11 +17,13 @@ namespace Ixdalin.Vms.Frontend.OpClient.ActorSystem.Access
     /// <summary>Started by each Startup and disposed by each Shutdown; restartable.</summary>
     public class ActorSystemProvider : IActorSystemProviderLifecycle
     {
-        public bool IsRunning { get; private set; }
+        public void StartActorSystem(int port)
+        {
+        }
 
-        public void StartActorSystem(int port) => IsRunning = true;
-
-        public void Dispose() => IsRunning = false;
+        public void Dispose()
+        {
+        }
     }
 }
 

@@ -117,7 +117,7 @@ namespace Ixdalin.Vms.Client.OpClient.Ptz.PtzController.Controller
             return true;
         }
 
-        public override string ToString() => string.Format("Pan {0:0.0} Tilt {1:0.0} Zoom {2:0.0}x", Pan, Tilt, Zoom);
+        public override string ToString() => string.Format("Pan {0:0.0} Tilt {1:0.0} Zoom {2:0.0}x Focus {3:0} Iris {4:0} Aux {5}", Pan, Tilt, Zoom, Focus, Iris, LastCommand ?? "-");
 
         // Every 100 ms full speed moves 3 degrees, 0.5x zoom, 2 focus/iris steps.
         private void Step()

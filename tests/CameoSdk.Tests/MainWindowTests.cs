@@ -8,7 +8,7 @@ namespace CameoSdk.Tests
     /// <summary>The test application's main window, on an X display.</summary>
     public class MainWindowTests
     {
-        private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
+        internal static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
         [Fact]
         public void MainWindowOpensWithItsTabsLogsOnAndOffAndClosingLogsOff()

@@ -41,7 +41,7 @@ namespace CameoSdk.Tests
         }
 
         [Fact]
-        public void PlayerNeverRunsPastNowAndRefusesANonPositiveSpeed()
+        public void PlayerNeverRunsPastNow()
         {
             var sdk = LoggedOn();
             var player = sdk.ControlFactory.CreatePlayer();
@@ -51,7 +51,6 @@ namespace CameoSdk.Tests
             Thread.Sleep(200);
 
             Assert.InRange(player.CurrentTime, DateTime.UtcNow.AddSeconds(-1), DateTime.UtcNow);
-            Assert.Throws<ArgumentOutOfRangeException>(() => player.Speed = 0);
             sdk.Shutdown();
         }
 

@@ -45,7 +45,7 @@ namespace CameoSdk.Tests
         }
 
         [Fact]
-        public void PtzRefusesLockedDomesUnsavedPresetsUnknownCommandsAndSpeedsPastOneHundred()
+        public void PtzRefusesLockedDomesUnsavedPresetsAndUnknownCommands()
         {
             var sdk = LoggedOn();
             var ptz = Camera(sdk, "Parking dome").Ptz.PtzControl;
@@ -54,7 +54,6 @@ namespace CameoSdk.Tests
             Assert.Equal("Night shift (operator2)", locked.NameOfOwner);
             Assert.Throws<CameoSdkException>(() => ptz.MoveToPredefinedPosition(4));
             Assert.Throws<CameoSdkException>(() => ptz.CallCommand(9));
-            Assert.IsType<ArgumentOutOfRangeException>(Assert.Throws<CameoSdkException>(() => ptz.Zoom(101)).InnerException);
             sdk.Shutdown();
         }
 

@@ -1,31 +1,18 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Ixdalin.Vms.CameoSdk.TestApplication;
 using Ixdalin.Vms.SDK;
 using Xunit;
 using static CameoSdk.Tests.DeviceAndLiveTests;
+using static CameoSdk.Tests.MainWindowTests;
 
 namespace CameoSdk.Tests
 {
     /// <summary>The RemoteServerApi tab against the remote server's stand-in, and the open-source licences dialog.</summary>
     public class RemoteServerAndLicenceTests
     {
-        private static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
-
-        private static void PumpUntil(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
-
-            Assert.True(condition());
-        }
-
         [Fact]
         public void RemoteServerApiTabLogsOnListsTheDevicesEventsAndSeesTheServerGo()
         {
@@ -50,13 +37,13 @@ namespace CameoSdk.Tests
                 Assert.Equal("Connected", state.Text);
                 control.SetDevice(Camera(sdk, "Entrance"));
                 Assert.Equal("Events for 'Entrance':", Find<Label>(control, "labelEvents").Text);
-                PumpUntil(() => events.Items.Count >= 2);
+                WaitFor(() => { Application.DoEvents(); return events.Items.Count >= 2; });
                 Assert.Matches("MotionAlarm; state=(on|off); count=[0-9]+$", events.Items[0].ToString());
 
                 Find<Button>(control, "buttonClearEventsList").PerformClick();
                 Assert.Empty(events.Items);
                 server.Dispose();
-                PumpUntil(() => state.Text == "Connection Lost");
+                WaitFor(() => { Application.DoEvents(); return state.Text == "Connection Lost"; });
             }
 
             sdk.Shutdown();

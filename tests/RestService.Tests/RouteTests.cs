@@ -108,6 +108,7 @@ namespace RestService.Tests
         {
             Assert.Equal(HttpStatusCode.Accepted, Post("/configapi/configactivation", "{\"ConfigLabel\":\"night\",\"ForceActivation\":true}").StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, Post("/configapi/configactivation", "null").StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, Post("/configapi/configactivation", "{\"forceActivation\":true}").StatusCode);
         }
 
         [Fact]
