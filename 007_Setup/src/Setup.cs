@@ -97,6 +97,11 @@ namespace Setup
                         // The setup program's own exit code is passed on to the caller.
                         return process.ExitCode;
                     }
+                    else if (!string.IsNullOrEmpty(originator))
+                    {
+                        // After a successful update the initiating application is started again.
+                        StartProcess(originator, string.Empty, originatorArgs, log);
+                    }
                 }
                 catch (Exception exp)
                 {

@@ -60,13 +60,20 @@ namespace Setup.Tests
         {
             var folder = NewFolder(true);
             var record = Path.Combine(folder, "record.txt");
+            // The stand-in, under another name, is the originator too: it records the arguments it is restarted with.
+            File.Copy(Path.Combine(folder, "GARTEVO_NTD_Setup.exe"), Path.Combine(folder, "client.exe"));
 
-            var (exitCode, _) = Run(folder, "/originator=\"client.exe\"", 0, record);
+            var (exitCode, _) = Run(folder, "/originator=\"client.exe\" /originatorArgs=restarted", 0, record);
 
             Assert.Equal(0, exitCode);
             var arguments = File.ReadAllText(record);
             Assert.StartsWith("/debuglog", arguments);
             Assert.Contains("Setup_NoTouchDeployment.log", arguments);
+            for (var i = 0; i < 100 && File.ReadAllLines(record).Length < 2; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Equal("restarted", File.ReadAllLines(record).ElementAtOrDefault(1));
             Assert.Contains("UpdateSetup.exe terminated.", File.ReadAllLines(LogFile).Reverse().Skip(1).First());
         }
 
