@@ -81,6 +81,7 @@ namespace RestService.Tests
         [InlineData("2.1", "2.1")]
         [InlineData("2", null)]
         [InlineData("x.y", null)]
+        [InlineData("2.99999999999", null)]
         public void ApiVersionIsReadFromTheHeaderOrDefaultsToOne(string header, string expected)
         {
             var request = new HttpRequestMessage();
@@ -158,6 +159,16 @@ namespace RestService.Tests
             Assert.Equal(fault, result.IsFailure ? result.Failure.Id : null);
             if (result.IsSuccess)
                 Assert.Equal((CameraId, "Gate"), result.Value.Single());
+        }
+
+        [Fact]
+        public void ARemoveWithoutValueIsReadAndRefusedAsUnsupported()
+        {
+            var patch = new JArray(new JObject { ["op"] = "remove", ["path"] = "/" + CameraId + "/cameraDescription/displayName" });
+
+            var result = CamerasController.ParseValidatePatchDocument(patch, maximumNumberOfPatchOperations: 3);
+
+            Assert.Equal("The 'remove' operation is not supported", result.Failure.Message);
         }
 
         [Theory]

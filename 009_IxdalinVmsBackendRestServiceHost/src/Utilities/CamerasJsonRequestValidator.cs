@@ -13,10 +13,10 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
     {
         /// <summary>
         /// Matches paths like /0f8fad5b-d9cb-469f-a165-70867728950e/cameraDescription/displayName.
-        /// Braces around the GUID are optional and its hex digits ignore case, but the property
-        /// segments are case-sensitive.
+        /// A pair of braces around the GUID is optional and its hex digits ignore case, but the
+        /// property segments are case-sensitive.
         /// </summary>
-        private static readonly System.Text.RegularExpressions.Regex CameraDescriptionPathRegex = new System.Text.RegularExpressions.Regex(@"^/\{?[a-fA-F\d]{8}-([a-fA-F\d]{4}-){3}[a-fA-F\d]{12}\}?/cameraDescription/displayName$", System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static readonly System.Text.RegularExpressions.Regex CameraDescriptionPathRegex = new System.Text.RegularExpressions.Regex(@"^/(\{)?[a-fA-F\d]{8}-([a-fA-F\d]{4}-){3}[a-fA-F\d]{12}(?(1)\})/cameraDescription/displayName$", System.Text.RegularExpressions.RegexOptions.Compiled);
 
         /// <summary>
         /// Parse faults are returned unchanged. On success, each operation is checked in order.

@@ -36,7 +36,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             var level = LogLevel.Fatal;
             if (logger.IsFatalEnabled)
             {
-                level = LogLevel.Error;
+                level = LogLevel.Fatal;
             }
 
             if (logger.IsErrorEnabled)

@@ -32,7 +32,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                         WellKnownFaults.MalformedApiVersion,
                         "API version is malformed or can not be parsed by the server.");
             }
-            catch (FormatException)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 return Create(
                     WellKnownFaults.MalformedApiVersion,

@@ -43,9 +43,8 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             string path = jsonPatchOperation[Attributes.path]?.Value<string>();
             string value = jsonPatchOperation[Attributes.value]?.Value<string>();
 
-            // op and path must be non-empty. value only has to be present, so an empty string
-            // passes as a value.
-            if (string.IsNullOrEmpty(operation) || string.IsNullOrEmpty(path) || value == null)
+            // op and path must be non-empty.
+            if (string.IsNullOrEmpty(operation) || string.IsNullOrEmpty(path))
             {
                 return Create(
                     WellKnownFaults.BadRequest,
@@ -58,6 +57,15 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 return Create(
                     WellKnownFaults.BadRequest,
                     $"Invalid JsonPatch operation '{operation}'");
+            }
+
+            // Only add, replace and test carry a value. It only has to be present, so an empty
+            // string passes as a value.
+            if (value == null && (op == JsonPatchOperation.Add || op == JsonPatchOperation.Replace || op == JsonPatchOperation.Test))
+            {
+                return Create(
+                    WellKnownFaults.BadRequest,
+                    "The JSON patch document was malformed and could not be parsed");
             }
 
             return (op, path, value);

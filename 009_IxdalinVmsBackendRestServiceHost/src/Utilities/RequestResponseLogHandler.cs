@@ -45,8 +45,8 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 }
 
                 // Reading the body into a byte array buffers the content, so the same response can
-                // still be returned to the client.
-                var responseData = await response.Content.ReadAsByteArrayAsync();
+                // still be returned to the client. A response without content logs an empty body.
+                var responseData = response.Content == null ? new byte[0] : await response.Content.ReadAsByteArrayAsync();
                 string responseBody = Encoding.UTF8.GetString(responseData);
                 Logger.Warn($@"[CorrelationId:{correlationId}] SuccessStatusCode:{response.IsSuccessStatusCode} ResponseStatusCode:{response.StatusCode} ResponseBody:{responseBody}.");
             }
