@@ -98,30 +98,40 @@ public class ServiceTests : IClassFixture<ServiceFixture>
     {
         var (sessionId, _) = await RegisterSessionAsync();
         using var cancel = new CancellationTokenSource(TimeSpan.FromSeconds(30));
-        using var call = _service.Client.SubscribeToDomainEvents(Subscription(), ServiceFixture.Bearer(_service.Token(grantedClaims: Read)), cancellationToken: cancel.Token);
-        var reading = Task.Run(async () =>
+        var subscription = Subscription();
+        using var call = _service.Client.SubscribeToDomainEvents(subscription, ServiceFixture.Bearer(_service.Token(grantedClaims: Read)), cancellationToken: cancel.Token);
+        async Task<SessionGroupEvent?> NextDisconnectAsync(string reason)
         {
-            while (await call.ResponseStream.MoveNext(CancellationToken.None))
+            var reading = Task.Run(async () =>
             {
-                if (call.ResponseStream.Current.TypeCase == SessionGroupEvent.TypeOneofCase.DisconnectSessionsRequested)
+                while (await call.ResponseStream.MoveNext(CancellationToken.None))
                 {
-                    return call.ResponseStream.Current;
+                    if (call.ResponseStream.Current.DisconnectSessionsRequested?.Reason == reason)
+                    {
+                        return call.ResponseStream.Current;
+                    }
                 }
+
+                return null;
+            });
+
+            // Events reach the stream once the subscription is authorized, so the request is repeated until one arrives.
+            while (!reading.IsCompleted && !cancel.IsCancellationRequested)
+            {
+                await _service.Client.ExecuteCommandAsync(DisconnectOwnSession(sessionId, reason), ServiceFixture.Bearer(_service.Token(grantedClaims: Disconnect)));
+                await Task.WhenAny(reading, Task.Delay(TimeSpan.FromSeconds(1)));
             }
 
-            return null;
-        });
-
-        // Events reach the stream once the subscription is authorized, so the request is repeated until one arrives.
-        while (!reading.IsCompleted && !cancel.IsCancellationRequested)
-        {
-            await _service.Client.ExecuteCommandAsync(DisconnectOwnSession(sessionId, "stream"), ServiceFixture.Bearer(_service.Token(grantedClaims: Disconnect)));
-            await Task.WhenAny(reading, Task.Delay(TimeSpan.FromSeconds(1)));
+            return await reading;
         }
 
-        var evt = Assert.IsType<SessionGroupEvent>(await reading);
+        var evt = Assert.IsType<SessionGroupEvent>(await NextDisconnectAsync("stream"));
         Assert.Equal(_service.Workstation.SessionGroupId.ToString(), evt.SessionGroupId);
-        Assert.Equal("stream", evt.DisconnectSessionsRequested.Reason);
+        // A second subscription under the same id is refused, and the first one goes on streaming.
+        using var duplicate = _service.Client.SubscribeToDomainEvents(subscription, ServiceFixture.Bearer(_service.Token(grantedClaims: Read)), cancellationToken: cancel.Token);
+        var refused = await Assert.ThrowsAsync<RpcException>(() => duplicate.ResponseStream.MoveNext(CancellationToken.None));
+        Assert.Equal(StatusCode.Internal, refused.StatusCode);
+        Assert.IsType<SessionGroupEvent>(await NextDisconnectAsync("again"));
         cancel.Cancel();
         var ended = await Assert.ThrowsAsync<RpcException>(() => call.ResponseStream.MoveNext(CancellationToken.None));
         Assert.Equal(StatusCode.Cancelled, ended.StatusCode);

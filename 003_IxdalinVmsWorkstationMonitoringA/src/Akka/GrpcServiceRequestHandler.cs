@@ -189,17 +189,29 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
                     AuthorizeForEventSubscription);
 
                 // The name comes from the stream subscription id. If a handler for the same id is
-                // still alive, ActorOf throws on the duplicate name.
+                // still alive, ActorOf throws on the duplicate name and the request gets a fault.
                 var eventSubscriptionHandlingActorName = EventSubscriptionHandlingActor.NameFor (request);
-                var eventSubscriptionHandlingActor = Context.ActorOf (eventSubscriptionHandlingActorProps, eventSubscriptionHandlingActorName);
+                IActorRef eventSubscriptionHandlingActor;
+                try
+                {
+                    eventSubscriptionHandlingActor = Context.ActorOf (eventSubscriptionHandlingActorProps, eventSubscriptionHandlingActorName);
+                }
+                catch (InvalidActorNameException ex)
+                {
+                    subscriber.Tell (new Canceled { Fault = Fault.FromException (ex).ToProtobuf () });
+                    return;
+                }
+
                 var subscribe = new Subscribe(SessionGroupEventTopic, eventSubscriptionHandlingActor);
 
-                // On failure the handling actor is sent a PoisonPill and stopped.
+                // On failure the subscriber gets the fault, and the handling actor is sent a
+                // PoisonPill and stopped.
                 _mediator
                     .Ask<SubscribeAck> (subscribe, _commandTimeout, request.Context.CancellationToken)
                     .PipeTo(eventSubscriptionHandlingActor, Self, failure: ex =>
                     {
-                        _logger.Error ("{0} - ^Could not subscribe to mediator (topic '{1}'): {2}", _self, SessionGroupEventTopic, request.EventSubscription);
+                        _logger.Error (ex, "{0} - ^Could not subscribe to mediator (topic '{1}'): {2}", _self, SessionGroupEventTopic, request.EventSubscription);
+                        subscriber.Tell (new Canceled { Fault = Fault.FromException (ex).ToProtobuf () });
                         return PoisonPill.Instance;
                     });
 
