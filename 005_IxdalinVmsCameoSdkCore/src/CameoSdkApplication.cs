@@ -215,9 +215,8 @@ namespace Ixdalin.Vms.CameoSdk.Core
                 }
                 catch (OperationCanceledException)
                 {
-                    Shutdown();
                     // A cancelled sync is reported as a missing main server instead of an
-                    // exception.
+                    // exception; the Shutdown below tears down what was set up.
                     result = AuthenticationResult.NonexistingMainServer;
                 }
                 catch (Exception ex) when (!ex.IsCritical())
@@ -240,7 +239,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
         /// <summary>
         /// Only an absolute URI is checked. A bare host name makes the Uri constructor throw
         /// UriFormatException, and the check is skipped. An ssh address passes with any mode except
-        /// LocalConfiguration.
+        /// LocalConfiguration; any other address passes with every mode.
         /// </summary>
         private static void ValidateSshSettings(string hostname, StartupMode startupMode)
         {
@@ -248,7 +247,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
             {
                 var url = new Uri(hostname);
                 var scheme = url.Scheme;
-                if (("ssh".Equals(scheme) && startupMode != StartupMode.LocalConfiguration))
+                if (!"ssh".Equals(scheme) || startupMode != StartupMode.LocalConfiguration)
                 {
                     return;
                 }
@@ -590,7 +589,8 @@ namespace Ixdalin.Vms.CameoSdk.Core
                     serverStateInfo = new ServerStateInfo
                     {
                         Id = info.ServerId,
-                        ServerAddress = info.ServerName
+                        ServerAddress = info.ServerName,
+                        ConnectionState = Frontend.OpClient.Communication.ServerConnectionState.Reconnecting
                     };
                     serverStates.Add(serverStateInfo);
                     raiseConnectionStateEvent = true;

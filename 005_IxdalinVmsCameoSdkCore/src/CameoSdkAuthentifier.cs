@@ -52,7 +52,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
             {
                 string name = authenticationData[0].UserName;
                 var password = authenticationData[0].SecurePassword;
-                if (!string.IsNullOrEmpty(name) || !string.IsNullOrEmpty(authenticationData[0].Password))
+                if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(authenticationData[0].Password))
                 {
                     Guid userGuid = userProfileGuid;
                     // Only non-LDAP users with a known profile id are cached for later offline

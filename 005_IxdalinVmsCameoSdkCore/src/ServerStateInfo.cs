@@ -15,7 +15,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
 
         /// <summary>
         /// All states in which the server answers count as Connected. Reconnecting is reported as
-        /// NotConnected, and every other state as Reconnecting.
+        /// Reconnecting, and every other state as NotConnected.
         /// </summary>
         public static ServerConnectionState TranslateConnectionState(Frontend.OpClient.Communication.ServerConnectionState from)
         {
@@ -28,10 +28,10 @@ namespace Ixdalin.Vms.CameoSdk.Core
                     return ServerConnectionState.Connected;
 
                 case Frontend.OpClient.Communication.ServerConnectionState.Reconnecting:
-                    return ServerConnectionState.NotConnected;
+                    return ServerConnectionState.Reconnecting;
 
                 default:
-                    return ServerConnectionState.Reconnecting;
+                    return ServerConnectionState.NotConnected;
             }
         }
 

@@ -58,6 +58,8 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             }
 
             dewarp = null;
+            // The old control's dewarp controller is gone, so input waits for the new one.
+            Enabled = false;
             cameoControl = sdk == null ? null : Logger.LogOnError(() => sdk.ControlFactory.CreateLiveCameoControl());
 
             if (cameoControl != null)

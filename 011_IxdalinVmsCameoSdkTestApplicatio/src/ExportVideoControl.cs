@@ -68,7 +68,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             if (this.exporter != null)
             {
                 // These handlers are attached for each export and removed again in
-                // OnExporterExportComplete.
+                // OnExporterExportComplete, or at once when the export does not start.
                 this.exporter.ProgressChanged += this.OnExporterProgressChanged;
                 this.exporter.ExportComplete += this.OnExporterExportComplete;
 
@@ -94,6 +94,8 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
                 }
                 catch (Exception ex)
                 {
+                    this.exporter.ProgressChanged -= this.OnExporterProgressChanged;
+                    this.exporter.ExportComplete -= this.OnExporterExportComplete;
                     Logger.Log(ex);
                 }
             }

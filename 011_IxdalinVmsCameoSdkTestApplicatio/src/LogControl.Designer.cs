@@ -19,6 +19,8 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             {
                 components.Dispose();
             }
+            // The static event would otherwise keep this control and call it after disposal.
+            Logger.LogAdded -= LoggerLogAdded;
             base.Dispose(disposing);
         }
 

@@ -60,10 +60,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         {
             // Handlers run synchronously on the logging thread and must marshal to the UI
             // themselves.
-            if (LogAdded != null)
-            {
-                LogAdded(null, new LogAddedEventArgs { LogMessage = message });
-            }
+            LogAdded?.Invoke(null, new LogAddedEventArgs { LogMessage = message });
         }
         #endregion
     }

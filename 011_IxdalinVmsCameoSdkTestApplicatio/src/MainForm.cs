@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace Ixdalin.Vms.CameoSdk.TestApplication
@@ -26,7 +27,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
 
         private void UpdateState()
         {
-            buttonMultiCameoView.Enabled = sdk != null;
+            buttonMultiCameoView.Enabled = sdk != null && !OwnedForms.OfType<MultiCameoForm>().Any();
         }
 
         private void DevicesUserControlSelectedDeviceChanged(object sender, SelectedDeviceChangedEventArgs e)
@@ -63,11 +64,15 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             if (dlgMultiCameo.Init(sdk))
             {
                 // The button stays disabled while the window is open, so only one multi-cameo
-                // window exists at a time. If Init fails, the form is dropped and the button stays
+                // window exists at a time. If Init fails, the form is disposed and the button stays
                 // enabled.
                 buttonMultiCameoView.Enabled = false;
                 dlgMultiCameo.Closed += this.MultiCameoFormClosed;
                 dlgMultiCameo.Show(this);
+            }
+            else
+            {
+                dlgMultiCameo.Dispose();
             }
         }
 
@@ -76,7 +81,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             if (sender is Form form)
             {
                 form.Closed -= this.MultiCameoFormClosed;
-                this.buttonMultiCameoView.Enabled = true;
+                this.buttonMultiCameoView.Enabled = sdk != null;
             }
         }
 

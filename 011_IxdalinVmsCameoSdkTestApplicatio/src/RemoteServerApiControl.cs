@@ -38,6 +38,12 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // Unregister on the current api; reassigning api first would send the call to the new
             // server.
             TearDown();
+            // The previous connection is closed, so its loss is not reported for the new one.
+            if (api != null)
+            {
+                api.ConnectionLostEvent -= ApiConnectionLostEvent;
+                api.Dispose();
+            }
 
             // A null result is treated as a failed sign-in and leaves the control disconnected.
             api = Logger.LogOnError(() => new RemoteServerApi(textBoxServer.Text, textBoxUser.Text, textBoxPassword.Text));
@@ -59,7 +65,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         void ApiConnectionLostEvent(object sender, EventArgs e)
         {
             // The handler removes itself, so each connection reports its loss only once.
-            api.ConnectionLostEvent -= ApiConnectionLostEvent;
+            ((RemoteServerApi)sender).ConnectionLostEvent -= ApiConnectionLostEvent;
             if (InvokeRequired)
             {
                 Invoke(new Action(() => textBoxState.Text = "Connection Lost"));
@@ -140,7 +146,13 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
+                // The receiver is unregistered and the connection closed, so no later event reaches
+                // the disposed control.
+                TearDown();
+                api?.Dispose();
                 components?.Dispose();
+            }
 
             base.Dispose(disposing);
         }

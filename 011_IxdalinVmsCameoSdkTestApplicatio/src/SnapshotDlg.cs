@@ -40,8 +40,11 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
                 var snapshotInfo = cameoControl.GetSnapshot();
                 if (snapshotInfo != null)
                 {
-                    var dlg = new SnapshotDlg(snapshotInfo);
-                    dlg.ShowDialog();
+                    using (var dlg = new SnapshotDlg(snapshotInfo))
+                    {
+                        dlg.ShowDialog();
+                    }
+
                     return;
                 }
 

@@ -298,7 +298,9 @@ namespace Ixdalin.Vms.Frontend.OpClient.ServerManagement
             {
                 foreach (var other in elements.Root.Elements("server").Where(s => (string)s.Attribute("main") != "true"))
                 {
-                    servers.Add(new ServerProxy { ServerName = (string)other.Attribute("address"), ServerId = Guid.Parse(other.Attribute("id").Value) });
+                    // Online, each network server starts reconnecting until it is reached.
+                    servers.Add(new ServerProxy { ServerName = (string)other.Attribute("address"), ServerId = Guid.Parse(other.Attribute("id").Value),
+                        ServerConnectionState = online ? ServerConnectionState.Reconnecting : ServerConnectionState.Disconnected });
                 }
             }
         }

@@ -66,7 +66,7 @@ namespace CameoSdk.Tests
             Assert.Equal(AuthenticationResult.Succeeded, TestEnvironment.Logon(sdk, "operator", "Operator#1", StartupMode.LocalConfiguration, "127.0.0.1"));
 
             Assert.Equal(5, sdk.DeviceManager.GetDevices<IDevice>().Count());
-            Assert.Equal(ServerConnectionState.Reconnecting, sdk.GetServerConnectionState("127.0.0.1"));
+            Assert.Equal(ServerConnectionState.NotConnected, sdk.GetServerConnectionState("127.0.0.1"));
             sdk.Shutdown();
         }
 
@@ -94,7 +94,7 @@ namespace CameoSdk.Tests
 
             sdk.Shutdown();
 
-            Assert.Equal("Reconnecting", string.Join(",", connection));
+            Assert.Equal("NotConnected", string.Join(",", connection));
             Assert.Equal("NoConfigAvailable", string.Join(",", configuration));
             Assert.Throws<CameoSdkShutdownException>(() => sdk.DeviceManager.GetDevices<IDevice>());
             Assert.Throws<CameoSdkShutdownException>(() => sdk.Shutdown());
@@ -132,7 +132,6 @@ namespace CameoSdk.Tests
 
         [Theory]
         [InlineData("bad host!", StartupMode.Authenticate, typeof(ArgumentException))]
-        [InlineData("http://localhost", StartupMode.Authenticate, typeof(System.ComponentModel.InvalidEnumArgumentException))]
         [InlineData("ssh://localhost", StartupMode.LocalConfiguration, typeof(System.ComponentModel.InvalidEnumArgumentException))]
         public void AddressesThatAreNoHostOrNeedATunnelOfflineAreRefusedBeforeConnecting(string address, StartupMode mode, Type inner)
         {
@@ -141,15 +140,15 @@ namespace CameoSdk.Tests
             var error = Assert.Throws<CameoSdkException>(() => TestEnvironment.Logon(sdk, "admin", "Admin#1", mode, address));
 
             Assert.IsType(inner, error.InnerException);
-            Assert.Equal(AuthenticationResult.Succeeded, TestEnvironment.Logon(sdk, "admin", "Admin#1", server: "ssh://localhost"));
+            Assert.Equal(AuthenticationResult.Succeeded, TestEnvironment.Logon(sdk, "admin", "Admin#1", server: "http://localhost"));
             sdk.Shutdown();
         }
 
         [Theory]
         [InlineData(Raw.Connected, ServerConnectionState.Connected, ConfigurationState.NewConfigAvailable)]
         [InlineData(Raw.ReadingConfiguration, ServerConnectionState.Connected, ConfigurationState.OldConfigAvailable)]
-        [InlineData(Raw.Reconnecting, ServerConnectionState.NotConnected, ConfigurationState.NoConfigAvailable)]
-        [InlineData(Raw.Disconnected, ServerConnectionState.Reconnecting, ConfigurationState.NoConfigAvailable)]
+        [InlineData(Raw.Reconnecting, ServerConnectionState.Reconnecting, ConfigurationState.NoConfigAvailable)]
+        [InlineData(Raw.Disconnected, ServerConnectionState.NotConnected, ConfigurationState.NoConfigAvailable)]
         public void ServerStatesTranslateToTheSdksStates(Raw raw, ServerConnectionState connection, ConfigurationState configuration)
         {
             Assert.Equal(connection, ServerStateInfo.TranslateConnectionState(raw));

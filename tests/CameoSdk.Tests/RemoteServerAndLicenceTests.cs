@@ -42,7 +42,14 @@ namespace CameoSdk.Tests
 
                 Find<Button>(control, "buttonClearEventsList").PerformClick();
                 Assert.Empty(events.Items);
+                // Connecting again closes the first connection, so the first server going is not reported.
+                var second = new RemoteServer(Path.Combine(TestEnvironment.BinPath, "central-server.xml"), 0);
+                Find<TextBox>(control, "textBoxServer").Text = "127.0.0.1:" + second.Port;
+                Find<Button>(control, "buttonConnect").PerformClick();
                 server.Dispose();
+                for (var i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(100); }
+                Assert.Equal("Connected", state.Text);
+                second.Dispose();
                 WaitFor(() => { Application.DoEvents(); return state.Text == "Connection Lost"; });
             }
 
