@@ -53,6 +53,8 @@ namespace Setup
                 string originatorArgs = string.Empty;
 
                 var cmdLine = new CmdLineArguments(args);
+                updater = cmdLine[UpdaterAN] ?? updater;
+                updaterArgs = cmdLine[UpdaterArgsAN] ?? updaterArgs;
                 originator = cmdLine[OriginatorAN];
                 originatorArgs = cmdLine[OriginatorArgsAN];
 
@@ -65,8 +67,8 @@ namespace Setup
                 {
                     log.WriteLine("{0} Try to start the updater program {1} with arguments {2} as a separate process.", DateTime.Now, updater, updaterArgs);
 
-                    // Updater has no directory part, so it is resolved from the current directory.
-                    // An empty working directory leaves the inherited one in place.
+                    // The default updater has no directory part, so it is resolved from the current
+                    // directory. An empty working directory leaves the inherited one in place.
                     var process = StartProcess(updater, string.Empty, updaterArgs, log);
                     process.WaitForExit();
                     log.WriteLine("{0} Process exited: {1}", DateTime.Now, process.ExitCode);

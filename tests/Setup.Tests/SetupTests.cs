@@ -78,11 +78,12 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void MissingUpdaterGivesFour()
+        public void MissingUpdaterGivesFourUnlessUpdaterNamesOne()
         {
             var (exitCode, _) = Run(NewFolder(false), "/originator=client.exe");
 
             Assert.Equal(4, exitCode);
+            Assert.Equal(0, Run(NewFolder(false), "/updater=\"" + Path.Combine(BinDir, "GARTEVO_NTD_Setup.exe") + "\"").ExitCode);
         }
     }
 
