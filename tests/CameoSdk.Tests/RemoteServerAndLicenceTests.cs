@@ -65,7 +65,7 @@ namespace CameoSdk.Tests
                 root = Path.GetDirectoryName(root);
             }
 
-            var folder = Path.Combine(root, "011_IxdalinVmsCameoSdkTestApplicatio");
+            var folder = Path.Combine(root, "Ixdalin.Vms.CameoSdk.TestApplication");
             TestEnvironment.EnsureDisplay();
             using (var dialog = new OpenSourceLicenses(Path.Combine(folder, "bin", "Debug", "net48") + Path.DirectorySeparatorChar))
             {

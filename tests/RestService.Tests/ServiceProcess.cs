@@ -63,7 +63,7 @@ namespace RestService.Tests
         {
             home = home ?? NewHome();
             var run = Guid.NewGuid().ToString("N");
-            var bin = Copy(Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "bin", "Debug", "net48"), Path.Combine(home, "rest-" + run));
+            var bin = Copy(Path.Combine(RepoRoot, "Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp", "bin", "Debug", "net48"), Path.Combine(home, "rest-" + run));
             var exe = Path.Combine(bin, "Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.exe");
             var port = httpsPort ?? FreePort();
             var config = File.ReadAllText(exe + ".config");
@@ -72,7 +72,7 @@ namespace RestService.Tests
             config = SetSetting(config, "AskTimeout", askTimeoutSeconds.ToString());
             File.WriteAllText(exe + ".config", config);
 
-            var script = Run("bash", $"\"{Path.Combine(RepoRoot, "009_IxdalinVmsBackendRestServiceHost", "make-certificate.sh")}\" \"{Path.Combine(home, "cert-" + run)}\"", home);
+            var script = Run("bash", $"\"{Path.Combine(RepoRoot, "Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp", "make-certificate.sh")}\" \"{Path.Combine(home, "cert-" + run)}\"", home);
             var certificate = Regex.Match(script, "IXDALIN_SERVER_CERTIFICATE=(\\S+)").Groups[1].Value;
             var service = new ServiceProcess(exe, home, "/console", "'RestApiService' has started listening", ("IXDALIN_SERVER_CERTIFICATE", certificate))
             {
