@@ -148,7 +148,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
 
                     if (startupMode == StartupMode.Authenticate)
                     {
-                        var isAuthenticated = false;
+                        var fellBackToLocalFile = false;
                         // Reuses an existing session for the same user. ConnectionError here means
                         // no usable session, which leads to a normal server logon.
                         result = CheckAlreadyAuthenticated(credential.UserName, out firstUserGroupGuid, out fourEyesPairGroupGuid);
@@ -175,7 +175,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
 
                                 // Marks that the result came from the local file, so the sync and
                                 // broker client creation below are skipped.
-                                isAuthenticated = true;
+                                fellBackToLocalFile = true;
                             }
                         }
 
@@ -185,7 +185,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
 
                             // After a server logon, the main server elements are synced before the
                             // broker client is created from them.
-                            if (!isAuthenticated)
+                            if (!fellBackToLocalFile)
                             {
                                 centralServerManager.SyncMainServerElements(credentials);
                                 centralServerManager.CreateMainServerObjectBrokerClient();
