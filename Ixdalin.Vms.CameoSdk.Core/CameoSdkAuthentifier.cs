@@ -54,13 +54,12 @@ namespace Ixdalin.Vms.CameoSdk.Core
                 var password = authenticationData[0].SecurePassword;
                 if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(authenticationData[0].Password))
                 {
-                    Guid userGuid = userProfileGuid;
                     // Only non-LDAP users with a known profile id are cached for later offline
                     // logon.
-                    if (!isLdapUser && userGuid != Guid.Empty)
+                    if (!isLdapUser && userProfileGuid != Guid.Empty)
                     {
                         var helper = new FileSavePwHelper(OfflineAuthenticationDataFilenameProvider.GetFilename(), hashEngine);
-                        helper.SavePasswordInFile(userGuid, password);
+                        helper.SavePasswordInFile(userProfileGuid, password);
                     }
                 }
             }
