@@ -137,7 +137,7 @@ namespace Ixdalin.Vms.CameoSdk.Core
                 }
 
                 var image = painter.Render(out var time);
-                return (ISnapshotInfo)new SnapshotInfo(image, time);
+                return new SnapshotInfo(image, time);
             });
         }
 
