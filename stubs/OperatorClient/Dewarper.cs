@@ -64,7 +64,7 @@ namespace Ixdalin.Vms.Client.OpClient.VideoComp
     /// </summary>
     public class FisheyeDewarper : IDewarper, IPanoramicCameraViewStateProvider
     {
-        public const float Limit = 3.1415928f;
+        public const float Limit = (float)Math.PI;
         private DewarperState state = new DewarperState(PanoramicCameraViewMode.FullImage, 0f, 0f, 1.5f);
         private readonly Timer timer;
         private float pan, tilt, zoom;
