@@ -1,6 +1,6 @@
 // Stand-in for the operator client's proxy factory and the server clients it creates (WCF, remoting, gRPC and
 // durable-queue clients of the central server). The clients carry the server they belong to and nothing else:
-// no job of the SDK calls into them.
+// nothing in the SDK calls into them.
 using System;
 using System.Collections.Generic;
 using Ixdalin.HostApplication.Api;
