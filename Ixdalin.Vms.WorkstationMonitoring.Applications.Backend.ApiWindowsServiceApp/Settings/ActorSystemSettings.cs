@@ -120,7 +120,7 @@ public class ActorSystemSettings
 
         public Address ToAddress()
         {
-            return new Address("akka.ssl.tcp", "CentralServer", Host, port: TcpPortNumber);
+            return new Address(Constants.AkkaProtocol, Constants.ActorSystemName, Host, port: TcpPortNumber);
         }
     }
 }
