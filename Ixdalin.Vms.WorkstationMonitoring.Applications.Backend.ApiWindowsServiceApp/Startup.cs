@@ -6,6 +6,7 @@ using Ixdalin.Foundation.Core.Security.Certificates;
 using Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc;
 using Ixdalin.Vms.WorkstationMonitoring.Infrastructure.Utilities;
 using Grpc.AspNetCore.Server;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,7 +37,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Applications.Backend.ApiWindowsServi
             });
 
             // Add JWT bearer token based authentication
-            services.AddAuthentication("Bearer").AddJwtBearer(options =>
+            services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(options =>
             {
                 // A token is accepted only if its audience is BVMS-WM, it is within its lifetime
                 // and it is signed by the certificate's key. Issuer and actor are not checked.
@@ -55,7 +56,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Applications.Backend.ApiWindowsServi
             {
                 options.AddPolicy("Bearer", policy =>
                 {
-                    policy.AddAuthenticationSchemes("Bearer");
+                    policy.AddAuthenticationSchemes(JwtBearerDefaults.AuthenticationScheme);
                     policy.RequireAuthenticatedUser();
                 });
             });
