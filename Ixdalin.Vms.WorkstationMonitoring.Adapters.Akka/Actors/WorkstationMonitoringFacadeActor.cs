@@ -53,9 +53,7 @@ public class WorkstationMonitoringFacadeActor : ReceiveActor
     private async Task HandleCommandAsync(ISessionGroupCommand cmd)
     {
         _logger.Info("COMMAND: {@cmd}", cmd);
-        // Casting through object lets this compile whatever static type DispatchToAsync returns.
-        // It throws at run time if the result lacks the interface.
-        var cmdResult = (ISessionGroupCommandResult)(object)await cmd.DispatchToAsync(_apiService);
+        var cmdResult = await cmd.DispatchToAsync(_apiService);
         _logger.Info("COMMAND RESULT: {@cmdResult}", cmdResult);
         Sender.Tell(cmdResult);
     }
@@ -63,7 +61,7 @@ public class WorkstationMonitoringFacadeActor : ReceiveActor
     private async Task HandleQueryAsync(ISessionGroupQuery query)
     {
         _logger.Info("QUERY: {@query}", query);
-        var queryResult = (ISessionGroupQueryResult)(object)await query.DispatchToAsync(_apiService);
+        var queryResult = await query.DispatchToAsync(_apiService);
         _logger.Info("QUERY RESULT: {@queryResult}", queryResult);
         Sender.Tell(queryResult);
     }
