@@ -13,8 +13,8 @@ namespace WorkstationMonitoring.Example;
 
 /// <summary>
 /// A workstation's node of the central server's cluster: it registers, updates and unregisters this
-/// workstation's session group through the facade actor (002) and watches the group's events through
-/// a session-control port (010).
+/// workstation's session group through the facade actor (the Akka adapter's WorkstationMonitoringFacadeBackedByActor)
+/// and watches the group's events through a session-control port (the infrastructure's SessionControlPort).
 /// </summary>
 public sealed class Workstation : IAsyncDisposable
 {
