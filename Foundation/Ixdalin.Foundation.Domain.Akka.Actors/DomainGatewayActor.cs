@@ -55,11 +55,11 @@ namespace Ixdalin.Foundation.Domain.Akka.Actors
             var request = requestEnvelope.Message;
             var requestType = request.GetType();
 
-            var requestAuthorized = IsAuthorized.New(requestEnvelope.Credentials, request);
+            var isAuthorizedQuery = IsAuthorized.New(requestEnvelope.Credentials, request);
 
             // ReceiveAsync holds back further messages until this handler finishes, so Sender
             // below still refers to this envelope's sender after the await.
-            var result = await _authorizationActor.Ask<IsAuthorizedResult>(requestAuthorized);
+            var result = await _authorizationActor.Ask<IsAuthorizedResult>(isAuthorizedQuery);
 
             result.Result
                 .Invoke(isAuthorized =>
