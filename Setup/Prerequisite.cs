@@ -58,20 +58,20 @@ namespace Setup
                 {
                     // A lookup with neither a registry key nor a path is never satisfied. When
                     // both are set, either one passing is enough.
-                    bool? result1 = null;
-                    bool? result2 = null;
+                    bool? registryResult = null;
+                    bool? fileSystemResult = null;
 
                     if (!string.IsNullOrEmpty(RegistryKey))
                     {
-                        result1 = RegistryLookup();
+                        registryResult = RegistryLookup();
                     }
 
                     if (!string.IsNullOrEmpty(Filesystem))
                     {
-                        result2 = FileSystemLookup();
+                        fileSystemResult = FileSystemLookup();
                     }
 
-                    return result1.GetValueOrDefault() || result2.GetValueOrDefault();
+                    return registryResult.GetValueOrDefault() || fileSystemResult.GetValueOrDefault();
                 }
             }
 
