@@ -79,20 +79,20 @@ namespace Setup
             {
                 // Passing this as the default tells the cases apart: null means the key is
                 // missing, and this means the key exists but the named value does not.
-                var key = Registry.GetValue(RegistryKey, RegistryValue, this);
-                if (key == null)
+                var data = Registry.GetValue(RegistryKey, RegistryValue, this);
+                if (data == null)
                 {
                     return false;
                 }
 
-                if (ReferenceEquals(this, key) && !string.IsNullOrEmpty(RegistryValue))
+                if (ReferenceEquals(this, data) && !string.IsNullOrEmpty(RegistryValue))
                 {
                     return false;
                 }
 
                 // Registry data is compared as text, case-sensitive, so a DWORD 1 must be
                 // configured as "1".
-                if (string.Compare(key.ToString(), RegistryData) != 0)
+                if (string.Compare(data.ToString(), RegistryData) != 0)
                 {
                     return false;
                 }
