@@ -11,7 +11,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         private ISnapshotInfo info;
 
         private IContainer components = null;
-        private PictureBox pictureBoxShapshot;
+        private PictureBox pictureBoxSnapshot;
         private Label labelResultDesc;
         private Button buttonClose;
 
@@ -66,12 +66,12 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // date.
             labelResultDesc.Text = string.Format("ImageTime: {0}, Width: {1}, Height: {2}", info.ImageTime == DateTime.MinValue ? "MinValue" : info.ImageTime.ToString(), info.Image.Width, info.Image.Height);
             // The picture box takes the image's exact size, and the form is sized around it.
-            pictureBoxShapshot.Size = new System.Drawing.Size(info.Image.Width, info.Image.Height);
+            pictureBoxSnapshot.Size = new System.Drawing.Size(info.Image.Width, info.Image.Height);
             // The fixed margins leave room for the label and the Close button. A 640×480 image
             // gives a 675×590 form.
-            Size = new System.Drawing.Size(pictureBoxShapshot.Size.Width + 35, pictureBoxShapshot.Size.Height + 110);
+            Size = new System.Drawing.Size(pictureBoxSnapshot.Size.Width + 35, pictureBoxSnapshot.Size.Height + 110);
 
-            pictureBoxShapshot.Image = info.Image;
+            pictureBoxSnapshot.Image = info.Image;
         }
 
         private void ButtonCloseClick(object sender, EventArgs e)
@@ -93,20 +93,20 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
 
         private void InitializeComponent()
         {
-            pictureBoxShapshot = new PictureBox();
+            pictureBoxSnapshot = new PictureBox();
             labelResultDesc = new Label();
             buttonClose = new Button();
-            ((ISupportInitialize)pictureBoxShapshot).BeginInit();
+            ((ISupportInitialize)pictureBoxSnapshot).BeginInit();
             SuspendLayout();
             // 
-            // pictureBoxShapshot
+            // pictureBoxSnapshot
             // 
-            pictureBoxShapshot.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            pictureBoxShapshot.Location = new System.Drawing.Point(12, 39);
-            pictureBoxShapshot.Name = "pictureBoxShapshot";
-            pictureBoxShapshot.Size = new System.Drawing.Size(318, 193);
-            pictureBoxShapshot.TabIndex = 0;
-            pictureBoxShapshot.TabStop = false;
+            pictureBoxSnapshot.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            pictureBoxSnapshot.Location = new System.Drawing.Point(12, 39);
+            pictureBoxSnapshot.Name = "pictureBoxSnapshot";
+            pictureBoxSnapshot.Size = new System.Drawing.Size(318, 193);
+            pictureBoxSnapshot.TabIndex = 0;
+            pictureBoxSnapshot.TabStop = false;
             // 
             // labelResultDesc
             // 
@@ -133,13 +133,13 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             ClientSize = new System.Drawing.Size(342, 271);
             Controls.Add(buttonClose);
             Controls.Add(labelResultDesc);
-            Controls.Add(pictureBoxShapshot);
+            Controls.Add(pictureBoxSnapshot);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             Name = "SnapshotDlg";
             SizeGripStyle = SizeGripStyle.Hide;
             Text = "Snapshot Result";
             Load += SnapshotDlgLoad;
-            ((ISupportInitialize)pictureBoxShapshot).EndInit();
+            ((ISupportInitialize)pictureBoxSnapshot).EndInit();
             ResumeLayout(false);
 
         }
