@@ -183,10 +183,10 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             labelSpeed = new Label();
             trackBarSpeed = new TrackBar();
             panelBottom = new Panel();
-            paneRight = new Panel();
+            panelRight = new Panel();
             ((System.ComponentModel.ISupportInitialize)trackBarSpeed).BeginInit();
             panelBottom.SuspendLayout();
-            paneRight.SuspendLayout();
+            panelRight.SuspendLayout();
             SuspendLayout();
             // 
             // panelCameo
@@ -390,31 +390,31 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             panelBottom.Size = new Size(284, 94);
             panelBottom.TabIndex = 20;
             // 
-            // paneRight
+            // panelRight
             // 
-            paneRight.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            paneRight.Controls.Add(buttonZoomIn);
-            paneRight.Controls.Add(buttonLeft);
-            paneRight.Controls.Add(trackBarSpeed);
-            paneRight.Controls.Add(buttonUp);
-            paneRight.Controls.Add(labelSpeed);
-            paneRight.Controls.Add(buttonRight);
-            paneRight.Controls.Add(buttonIrisOpen);
-            paneRight.Controls.Add(buttonDown);
-            paneRight.Controls.Add(buttonIrisClose);
-            paneRight.Controls.Add(buttonZoomOut);
-            paneRight.Controls.Add(buttonFocusNear);
-            paneRight.Controls.Add(buttonFocusFar);
-            paneRight.Location = new Point(350, 0);
-            paneRight.Name = "paneRight";
-            paneRight.Size = new Size(151, 223);
-            paneRight.TabIndex = 21;
+            panelRight.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            panelRight.Controls.Add(buttonZoomIn);
+            panelRight.Controls.Add(buttonLeft);
+            panelRight.Controls.Add(trackBarSpeed);
+            panelRight.Controls.Add(buttonUp);
+            panelRight.Controls.Add(labelSpeed);
+            panelRight.Controls.Add(buttonRight);
+            panelRight.Controls.Add(buttonIrisOpen);
+            panelRight.Controls.Add(buttonDown);
+            panelRight.Controls.Add(buttonIrisClose);
+            panelRight.Controls.Add(buttonZoomOut);
+            panelRight.Controls.Add(buttonFocusNear);
+            panelRight.Controls.Add(buttonFocusFar);
+            panelRight.Location = new Point(350, 0);
+            panelRight.Name = "panelRight";
+            panelRight.Size = new Size(151, 223);
+            panelRight.TabIndex = 21;
             // 
             // PtzControl
             // 
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
-            Controls.Add(paneRight);
+            Controls.Add(panelRight);
             Controls.Add(panelBottom);
             Controls.Add(panelCameo);
             Name = "PtzControl";
@@ -422,8 +422,8 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             ((System.ComponentModel.ISupportInitialize)trackBarSpeed).EndInit();
             panelBottom.ResumeLayout(false);
             panelBottom.PerformLayout();
-            paneRight.ResumeLayout(false);
-            paneRight.PerformLayout();
+            panelRight.ResumeLayout(false);
+            panelRight.PerformLayout();
             ResumeLayout(false);
         }
 
@@ -449,7 +449,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         private Label labelSpeed;
         private TrackBar trackBarSpeed;
         private Panel panelBottom;
-        private Panel paneRight;
+        private Panel panelRight;
     }
 
     class ComboBoxItem
