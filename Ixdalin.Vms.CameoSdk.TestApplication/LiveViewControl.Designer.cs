@@ -40,9 +40,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // 
             // panelCameo
             // 
-            this.panelCameo.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
-            | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.panelCameo.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             this.panelCameo.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.panelCameo.Location = new System.Drawing.Point(0, 0);
             this.panelCameo.Name = "panelCameo";
@@ -51,7 +49,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // 
             // panelRight
             // 
-            this.panelRight.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.panelRight.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.panelRight.Controls.Add(this.vcaOverlaysCheckBox);
             this.panelRight.Controls.Add(this.buttonDestroy);
             this.panelRight.Controls.Add(this.textBoxState);

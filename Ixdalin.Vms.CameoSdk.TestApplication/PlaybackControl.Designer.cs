@@ -42,9 +42,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // 
             // panelCameo
             // 
-            this.panelCameo.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
-            | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
+            this.panelCameo.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
             this.panelCameo.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
             this.panelCameo.Location = new System.Drawing.Point(0, 0);
             this.panelCameo.Name = "panelCameo";
@@ -53,7 +51,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // 
             // panelRight
             // 
-            this.panelRight.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.panelRight.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
             this.panelRight.Controls.Add(this.vcaOverlaysCheckBox);
             this.panelRight.Controls.Add(this.buttonAdditionalData);
             this.panelRight.Controls.Add(this.buttonDestroy);
@@ -115,7 +113,7 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             // 
             // mediaPlayerControl
             // 
-            this.mediaPlayerControl.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)));
+            this.mediaPlayerControl.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             this.mediaPlayerControl.Enabled = false;
             this.mediaPlayerControl.Location = new System.Drawing.Point(0, 264);
             this.mediaPlayerControl.Margin = new System.Windows.Forms.Padding(4);
