@@ -27,9 +27,9 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
         private Button buttonMoveDown;
         private Button buttonZoomIn;
         private Button buttonZoomOut;
-        private Label label1;
-        private Label label2;
-        private Label label3;
+        private Label labelPan;
+        private Label labelTilt;
+        private Label labelZoom;
         private Button buttonGetPtz;
         private Button buttonSetPtz;
         private NumericUpDown numericPan;
@@ -231,9 +231,9 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             this.buttonMoveDown = new Button();
             this.buttonZoomIn = new Button();
             this.buttonZoomOut = new Button();
-            this.label1 = new Label();
-            this.label2 = new Label();
-            this.label3 = new Label();
+            this.labelPan = new Label();
+            this.labelTilt = new Label();
+            this.labelZoom = new Label();
             this.buttonGetPtz = new Button();
             this.buttonSetPtz = new Button();
             this.numericPan = new NumericUpDown();
@@ -352,35 +352,35 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             this.buttonZoomOut.MouseDown += new MouseEventHandler(this.buttonZoomOut_MouseDown);
             this.buttonZoomOut.MouseUp += new MouseEventHandler(this.buttonZoomOut_MouseUp);
             // 
-            // label1
+            // labelPan
             // 
-            this.label1.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.label1.AutoSize = true;
-            this.label1.Location = new Point(4, 501);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(41, 20);
-            this.label1.TabIndex = 35;
-            this.label1.Text = "Pan:";
+            this.labelPan.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.labelPan.AutoSize = true;
+            this.labelPan.Location = new Point(4, 501);
+            this.labelPan.Name = "labelPan";
+            this.labelPan.Size = new Size(41, 20);
+            this.labelPan.TabIndex = 35;
+            this.labelPan.Text = "Pan:";
             // 
-            // label2
+            // labelTilt
             // 
-            this.label2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.label2.AutoSize = true;
-            this.label2.Location = new Point(188, 501);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(33, 20);
-            this.label2.TabIndex = 36;
-            this.label2.Text = "Tilt:";
+            this.labelTilt.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.labelTilt.AutoSize = true;
+            this.labelTilt.Location = new Point(188, 501);
+            this.labelTilt.Name = "labelTilt";
+            this.labelTilt.Size = new Size(33, 20);
+            this.labelTilt.TabIndex = 36;
+            this.labelTilt.Text = "Tilt:";
             // 
-            // label3
+            // labelZoom
             // 
-            this.label3.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.label3.AutoSize = true;
-            this.label3.Location = new Point(365, 501);
-            this.label3.Name = "label3";
-            this.label3.Size = new Size(54, 20);
-            this.label3.TabIndex = 38;
-            this.label3.Text = "Zoom:";
+            this.labelZoom.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.labelZoom.AutoSize = true;
+            this.labelZoom.Location = new Point(365, 501);
+            this.labelZoom.Name = "labelZoom";
+            this.labelZoom.Size = new Size(54, 20);
+            this.labelZoom.TabIndex = 38;
+            this.labelZoom.Text = "Zoom:";
             // 
             // buttonGetPtz
             // 
@@ -447,9 +447,9 @@ namespace Ixdalin.Vms.CameoSdk.TestApplication
             this.Controls.Add(this.numericPan);
             this.Controls.Add(this.buttonSetPtz);
             this.Controls.Add(this.buttonGetPtz);
-            this.Controls.Add(this.label3);
-            this.Controls.Add(this.label2);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelZoom);
+            this.Controls.Add(this.labelTilt);
+            this.Controls.Add(this.labelPan);
             this.Controls.Add(this.buttonZoomOut);
             this.Controls.Add(this.buttonZoomIn);
             this.Controls.Add(this.buttonMoveDown);
