@@ -128,7 +128,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Applications.Backend.ApiWindowsServi
 
         private static void ConfigureApiAkka(HostBuilderContext builderCtx, IServiceCollection services)
         {
-            services.AddSingleton<ISessionGroupRepository, SessionGroupGroupRepositoryInMemory>();
+            services.AddSingleton<ISessionGroupRepository, SessionGroupRepositoryInMemory>();
 
             services.AddSingleton(svcProvider =>
             {

@@ -21,7 +21,7 @@ namespace WorkstationMonitoring.Tests;
 public class DomainTests
 {
     private readonly WorkstationMonitoringFacade _facade = new(
-        new SessionGroupGroupRepositoryInMemory(NullLogger<SessionGroupGroupRepositoryInMemory>.Instance),
+        new SessionGroupRepositoryInMemory(NullLogger<SessionGroupRepositoryInMemory>.Instance),
         NullLogger<WorkstationMonitoringFacade>.Instance);
 
     private readonly List<SessionGroupEvent> _events = new();
@@ -217,7 +217,7 @@ public class DomainRuleTests
     [Fact]
     public async Task Repository_saves_replaces_and_deletes_and_reports_faults()
     {
-        var repository = new SessionGroupGroupRepositoryInMemory(NullLogger<SessionGroupGroupRepositoryInMemory>.Instance);
+        var repository = new SessionGroupRepositoryInMemory(NullLogger<SessionGroupRepositoryInMemory>.Instance);
         var groupId = Guid.NewGuid();
         var handled = new List<SessionGroupEvent>();
         Task Handle(SessionGroupEvent evt) { handled.Add(evt); return Task.CompletedTask; }

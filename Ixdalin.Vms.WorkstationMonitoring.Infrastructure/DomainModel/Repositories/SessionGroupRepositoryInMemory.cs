@@ -15,12 +15,12 @@ using Microsoft.Extensions.Logging;
 
 namespace Ixdalin.Vms.WorkstationMonitoring.Infrastructure.DomainModel.Repositories
 {
-    public sealed class SessionGroupGroupRepositoryInMemory : ISessionGroupRepository
+    public sealed class SessionGroupRepositoryInMemory : ISessionGroupRepository
     {
         private readonly ILogger _logger;
         private readonly Dictionary<Guid, SessionGroupSnapshot> _snapshotStore = new();
 
-        public SessionGroupGroupRepositoryInMemory(ILogger<SessionGroupGroupRepositoryInMemory> logger)
+        public SessionGroupRepositoryInMemory(ILogger<SessionGroupRepositoryInMemory> logger)
         {
             _logger = logger.ThrowIfNull();
         }
