@@ -98,15 +98,13 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
             var request = new Messages.CommandRequest (cmd, context);
             // A timeout makes this call throw AskTimeoutException. Canceling the call's token
             // cancels the wait.
-            var result = await GrpcServiceActorRef!.Ask<CommandResult> (request, _commandTimeout, context.CancellationToken);
-            return result;
+            return await GrpcServiceActorRef!.Ask<CommandResult> (request, _commandTimeout, context.CancellationToken);
         }
 
         public async Task<SessionGroupQueryResult> HandleQueryAsync (SessionGroupQuery query, ServerCallContext context)
         {
             var request = new Messages.QueryRequest (query, context);
-            var result = await GrpcServiceActorRef!.Ask<SessionGroupQueryResult> (request, _queryTimeout, context.CancellationToken);
-            return result;
+            return await GrpcServiceActorRef!.Ask<SessionGroupQueryResult> (request, _queryTimeout, context.CancellationToken);
         }
 
         public async Task<Canceled> HandleEventSubscriptionAsync (SessionGroupEventSubscription eventSubscription, IServerStreamWriter<SessionGroupEvent> responseStream, ServerCallContext context)
@@ -115,9 +113,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
             // No timeout is given, so this call stays pending until the handling actor sends
             // Canceled or the call's token is canceled. The server stream stays open for that
             // whole time.
-            var canceled = await GrpcServiceActorRef!.Ask<Canceled> (request, context.CancellationToken);
-
-            return canceled;
+            return await GrpcServiceActorRef!.Ask<Canceled> (request, context.CancellationToken);
         }
 
         internal static class Messages
@@ -227,8 +223,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
                 // Authorization check by asking for a domain query.
                 var result = await this.AskGatewayActor<GetSessionGroups, GetSessionGroupsResult> (context, GetSessionGroups.New (), _queryTimeout);
                 // Only success or failure matters here. The session groups returned are discarded.
-                var result2 = result.Result.MapValue (_ => Unit.Instance);
-                return result2;
+                return result.Result.MapValue (_ => Unit.Instance);
             }
 
             private async Task<CommandResult> AskDomainCommand (ServerCallContext context, SessionGroupCommand protobufCmd)
@@ -279,8 +274,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
                 var msg = CreateEnvelope (context, domainRequest);
                 // The gateway must be registered with the mediator under this path. Passing true
                 // for local affinity prefers an instance on this node when there is one.
-                var response = await _mediator.Ask<TResponse> (new Send (_gatewayActorPath, msg, true), timeout, context.CancellationToken);
-                return response;
+                return await _mediator.Ask<TResponse> (new Send (_gatewayActorPath, msg, true), timeout, context.CancellationToken);
             }
 
             private static Envelope<ClaimsPrincipal, IDomainMessage> CreateEnvelope (ServerCallContext callContext, IDomainMessage domainMessage)
@@ -288,8 +282,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
                 // The caller's ClaimsPrincipal travels with every domain message, so the gateway
                 // authorizes each request as that caller.
                 var claimsPrincipal = callContext.GetHttpContext ().User;
-                var result = new Envelope<ClaimsPrincipal,IDomainMessage> (claimsPrincipal, domainMessage);
-                return result;
+                return new Envelope<ClaimsPrincipal,IDomainMessage> (claimsPrincipal, domainMessage);
             }
         }
 
@@ -462,8 +455,7 @@ namespace Ixdalin.Vms.WorkstationMonitoring.Adapters.Grpc.Akka
             private static bool IsExpired (ServerCallContext context)
             {
                 var now = DateTimeOffset.UtcNow;
-                var result = context.GetHttpContext ().User.IsExpired (now);
-                return result;
+                return context.GetHttpContext ().User.IsExpired (now);
             }
 
             private record AuthorizationResultAvailable (Result<Unit, Fault> Result);
