@@ -17,7 +17,7 @@ using Domain = Ixdalin.Vms.WorkstationMonitoring.DomainModel.Objects;
 
 namespace WorkstationMonitoring.Tests;
 
-/// <summary>The domain jobs through the facade over the in-memory repository, as the service joins them.</summary>
+/// <summary>The session-group commands, query and events through the facade over the in-memory repository, as the service joins them.</summary>
 public class DomainTests
 {
     private readonly WorkstationMonitoringFacade _facade = new(
@@ -173,7 +173,7 @@ public class DomainTests
     }
 }
 
-/// <summary>The rules the jobs rest on.</summary>
+/// <summary>The rules beneath the facade: session-state transitions, the round trip through message form and the in-memory repository.</summary>
 public class DomainRuleTests
 {
     private static Domain.SessionInfo DomainSession(bool supportsDisconnect, Domain.SessionState state)
