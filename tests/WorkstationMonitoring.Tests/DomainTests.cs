@@ -17,11 +17,11 @@ using Domain = Ixdalin.Vms.WorkstationMonitoring.DomainModel.Objects;
 
 namespace WorkstationMonitoring.Tests;
 
-/// <summary>The domain jobs through the facade over the in-memory repository, as the service joins them.</summary>
+/// <summary>The session-group commands, query and events through the facade over the in-memory repository, as the service joins them.</summary>
 public class DomainTests
 {
     private readonly WorkstationMonitoringFacade _facade = new(
-        new SessionGroupGroupRepositoryInMemory(NullLogger<SessionGroupGroupRepositoryInMemory>.Instance),
+        new SessionGroupRepositoryInMemory(NullLogger<SessionGroupRepositoryInMemory>.Instance),
         NullLogger<WorkstationMonitoringFacade>.Instance);
 
     private readonly List<SessionGroupEvent> _events = new();
@@ -173,7 +173,7 @@ public class DomainTests
     }
 }
 
-/// <summary>The rules the jobs rest on.</summary>
+/// <summary>The rules beneath the facade: session-state transitions, the round trip through message form and the in-memory repository.</summary>
 public class DomainRuleTests
 {
     private static Domain.SessionInfo DomainSession(bool supportsDisconnect, Domain.SessionState state)
@@ -217,7 +217,7 @@ public class DomainRuleTests
     [Fact]
     public async Task Repository_saves_replaces_and_deletes_and_reports_faults()
     {
-        var repository = new SessionGroupGroupRepositoryInMemory(NullLogger<SessionGroupGroupRepositoryInMemory>.Instance);
+        var repository = new SessionGroupRepositoryInMemory(NullLogger<SessionGroupRepositoryInMemory>.Instance);
         var groupId = Guid.NewGuid();
         var handled = new List<SessionGroupEvent>();
         Task Handle(SessionGroupEvent evt) { handled.Add(evt); return Task.CompletedTask; }
