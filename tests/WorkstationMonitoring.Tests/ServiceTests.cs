@@ -12,7 +12,7 @@ using DomainEvents = Ixdalin.Vms.WorkstationMonitoring.DomainModel.Messages.Even
 
 namespace WorkstationMonitoring.Tests;
 
-/// <summary>The service's jobs through its own start, with a gRPC client and tokens minted here.</summary>
+/// <summary>The service's gRPC calls through its own start, with a gRPC client and tokens minted here.</summary>
 public class ServiceTests : IClassFixture<ServiceFixture>
 {
     private const string Read = ClaimsConstants.ReadConnectedWorkstations;
