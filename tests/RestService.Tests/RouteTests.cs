@@ -28,7 +28,7 @@ namespace RestService.Tests
         }
     }
 
-    /// <summary>Issue 6: every route through the running service and the Central Server stand-in.</summary>
+    /// <summary>Every route through the running service and the Central Server stand-in.</summary>
     public class RouteTests : IClassFixture<WithCentralServer>
     {
         private const string Entrance = "0f8fad5b-d9cb-469f-a165-70867728950e";

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace RestService.Tests
 {
-    /// <summary>The rules under the jobs: fault mapping, paging, versions, credentials, patch checks.</summary>
+    /// <summary>The rules under the routes, checked without the service: fault mapping, paging, versions, credentials, patch checks.</summary>
     public class RulesTests
     {
         [Theory]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RestService.Tests
 {
-    /// <summary>Issue 5, job 1: the service starts under Mono, serves HTTPS with the bound certificate and stops on ENTER.</summary>
+    /// <summary>The service starts under Mono, serves HTTPS with the bound certificate and stops on ENTER.</summary>
     public class StartTests
     {
         [Fact]
@@ -26,7 +26,7 @@ namespace RestService.Tests
         }
     }
 
-    /// <summary>The HTTP.sys binding rules job 1 rests on: the service's own binding is renewed, another's is respected.</summary>
+    /// <summary>The HTTP.sys binding rules the start rests on: the service's own binding is renewed, another's is respected.</summary>
     public class CertificateBindingTests
     {
         [Fact]
@@ -70,7 +70,7 @@ namespace RestService.Tests
         }
     }
 
-    /// <summary>Issue 5, job 2: the guards answer without the Central Server.</summary>
+    /// <summary>The guards answer without the Central Server.</summary>
     public class GuardTests : IClassFixture<NoCentralServer>
     {
         private readonly int port;
