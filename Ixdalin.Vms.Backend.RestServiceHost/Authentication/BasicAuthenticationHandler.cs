@@ -73,8 +73,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.Imp.Authentication
             Request.User = claimsPrincipal;
 
             // Accept.
-            var ticket = new AuthenticationTicket((ClaimsIdentity)claimsPrincipal.Identity, new AuthenticationProperties());
-            return ticket;
+            return new AuthenticationTicket((ClaimsIdentity)claimsPrincipal.Identity, new AuthenticationProperties());
         }
 
         protected override async Task ApplyResponseChallengeAsync()
