@@ -77,8 +77,8 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.Imp.Paging
             if (ReferenceEquals(this, obj))
                 return true;
 
-            var otherPagingReference = obj as PagingParameters;
-            return otherPagingReference != null && Equals(otherPagingReference);
+            var otherPagingParameters = obj as PagingParameters;
+            return otherPagingParameters != null && Equals(otherPagingParameters);
         }
 
         /// <summary>
