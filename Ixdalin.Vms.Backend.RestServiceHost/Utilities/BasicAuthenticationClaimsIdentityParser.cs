@@ -27,7 +27,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.Imp.Utilities
             // what BasicCredentialsProvider matches.
             return new ClaimsIdentity(new[]
                 {
-                    new Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", userName),
+                    new Claim(ClaimTypes.Name, userName),
                     new Claim("additional_bvms_info", additionalBvmsInfo)
                 },
                 "Basic");
