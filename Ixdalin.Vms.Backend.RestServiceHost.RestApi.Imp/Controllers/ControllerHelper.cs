@@ -33,10 +33,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         {
             // A version that cannot be parsed produces a fault response listing the supported
             // versions and the current version.
-            HttpResponseMessage httpResponseMessage = await apiVersionReader.ParseApiVersion(request).Match(
+            return await apiVersionReader.ParseApiVersion(request).Match(
                 RunRequestedVersionAsync,
                 fault => Task.FromResult(WriteVersions(responseFormatter.CreateFaultResponse(request, fault), currentVersion)));
-            return httpResponseMessage;
 
             async Task<HttpResponseMessage> RunRequestedVersionAsync(Version requestedApiVersion)
             {
@@ -100,8 +99,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
 
                 // An ArgumentNullException thrown while adapting becomes BadRequest carrying that
                 // exception's message.
-                Result<TResult, Fault> functionResult = Result.FromFunc<TResult, ArgumentNullException>(() => adaptSource(source)).MapFailure(ex => Fault.Create("BadRequest", ex.Message));
-                return functionResult;
+                return Result.FromFunc<TResult, ArgumentNullException>(() => adaptSource(source)).MapFailure(ex => Fault.Create("BadRequest", ex.Message));
             }
         }
     }

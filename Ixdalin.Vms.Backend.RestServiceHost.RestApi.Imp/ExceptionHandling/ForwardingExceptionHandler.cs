@@ -23,8 +23,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.ExceptionHandling
 
             // Rethrowing through ExceptionDispatchInfo lets the exception leave Web API with its
             // original stack trace, rather than being turned into an error response here.
-            var dispatchInfo = ExceptionDispatchInfo.Capture(context.Exception);
-            dispatchInfo.Throw();
+            ExceptionDispatchInfo.Capture(context.Exception).Throw();
         }
     }
 }

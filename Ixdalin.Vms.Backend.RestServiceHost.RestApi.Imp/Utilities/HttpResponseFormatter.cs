@@ -48,11 +48,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
         {
             var (content, httpStatusCode) = CreateContentAndCode(fault, includeExceptionDetails);
 
-            var response = request
+            return request
                 .CreateResponse(httpStatusCode)
                 .ApplicationJson(content);
-
-            return response;
         }
 
         private static (string content, HttpStatusCode httpStatusCode) CreateContentAndCode(Fault fault, bool includeExceptionDetails)

@@ -55,9 +55,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 
 		private Result<Credentials, Fault> GetCredentials()
 		{
-			var result = credentialsProvider.GetCredentialsResult(User);
-
-			return result;
+			return credentialsProvider.GetCredentialsResult(User);
 		}
 
 		/// <summary>
@@ -67,18 +65,15 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 		{
 			try
 			{
-				var result = Guid.Parse(id);
-				return result;
+				return Guid.Parse(id);
 			}
 			catch (ArgumentNullException e)
 			{
-				var fault = Fault.Create("BadRequest", e.Message, e.StackTrace);
-				return fault;
+				return Fault.Create("BadRequest", e.Message, e.StackTrace);
 			}
 			catch (FormatException e)
 			{
-				var fault = Fault.Create("BadRequest", e.Message, e.StackTrace);
-				return fault;
+				return Fault.Create("BadRequest", e.Message, e.StackTrace);
 			}
 		}
 	}

@@ -265,8 +265,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
 
                 // The function receives the parsed Guid, so the V10 methods never see the raw
                 // route value.
-                var result = await functionV10(deviceId);
-                return result;
+                return await functionV10(deviceId);
             });
         }
 
@@ -362,7 +361,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
 
             // On success the response is 204 No Content. Credential failures are passed in as a
             // Result rather than checked here.
-            var switchV10Result = await ControllerHelper.ExecuteCommandAsync(
+            return await ControllerHelper.ExecuteCommandAsync(
                 responseFormatter,
                 Request,
                 GetCredentials(),
@@ -371,8 +370,6 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                 new SwitchVirtualInput(id, requestedState),
                 c => c.ToDomain(),
                 virtualInputService.ExecuteCommandAsync);
-
-            return switchV10Result;
         }
 
         private async Task<HttpResponseMessage> SendDataV10Async(Guid id, SendVirtualInputData data)
@@ -404,7 +401,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
 
             // The resolved Guid is attached while converting to the domain command, because the
             // body itself carries no ID.
-            var sendDataV10Result = await ControllerHelper.ExecuteCommandAsync(
+            return await ControllerHelper.ExecuteCommandAsync(
                 responseFormatter,
                 Request,
                 GetCredentials(),
@@ -413,8 +410,6 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                 data,
                 c => c.ToDomain(id),
                 virtualInputService.ExecuteCommandAsync);
-
-            return sendDataV10Result;
         }
 
         /// <summary>
