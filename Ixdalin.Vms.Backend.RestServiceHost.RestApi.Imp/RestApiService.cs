@@ -384,7 +384,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
                         outputConfigInfoSize = returnLength;
 
                         Marshal.FreeCoTaskMem(pOutputConfigInfo);
-                        pOutputConfigInfo = Marshal.AllocCoTaskMem(Convert.ToInt32(outputConfigInfoSize));
+                        pOutputConfigInfo = Marshal.AllocCoTaskMem(outputConfigInfoSize);
 
                         result = HttpQueryServiceConfiguration(
                             IntPtr.Zero,

@@ -53,7 +53,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         {
             // ActivatorUtilities uses the explicit arguments for matching constructor parameters
             // and resolves the rest from the service provider.
-            return (IHttpController)ActivatorUtilities.CreateInstance<TInstance>(services, parameters);
+            return ActivatorUtilities.CreateInstance<TInstance>(services, parameters);
         }
     }
 }

@@ -477,7 +477,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                             "More then 1 item found")),
                     };
                 },
-                fault => (Result<DomainVirtualInputInfo, Fault>)fault);
+                fault => fault);
         }
     }
 }
