@@ -18,7 +18,7 @@ internal interface IOwinFaultResponseFormatter
 /// .NET Framework's HttpStatusCode has no members for 422 and 428. These values let callers cast to
 /// it.
 /// </summary>
-public enum HttpStatusCode2
+public enum AdditionalHttpStatusCode
 {
     UnprocessableEntity = 422,
     PreconditionRequired = 428

@@ -55,7 +55,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
         internal static Result<HttpRequestMessage, Fault> Fault_PreconditionCheck(HttpRequestMessage request) =>
             request.Headers.IfMatch.Any()
                 ? request
-                : Fault.Create(nameof(HttpStatusCode2.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
+                : Fault.Create(nameof(AdditionalHttpStatusCode.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
 
         internal static Result<HttpRequestMessage, Fault> Fault_UnsupportedMediaTypeCheck(HttpRequestMessage request) =>
             request.Content?.Headers?.ContentType?.ToString() != "application/json"
@@ -114,7 +114,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             catch (ArgumentException ex)
             {
                 Log.Debug("Exception to create new camera description", ex);
-                return Fault.Create(nameof(HttpStatusCode2.UnprocessableEntity), ex.Message, ex.ToString());
+                return Fault.Create(nameof(AdditionalHttpStatusCode.UnprocessableEntity), ex.Message, ex.ToString());
             }
         }
     }
