@@ -120,7 +120,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 case WellKnownFaults.PreconditionRequired:
                     // HttpStatusCode in .NET Framework has no named member for 428 or 422, hence
                     // the casts.
-                    return ((HttpStatusCode)428, WellKnownFaults.PreconditionRequired);
+                    return ((HttpStatusCode)AdditionalHttpStatusCode.PreconditionRequired, WellKnownFaults.PreconditionRequired);
                 case WellKnownFaults.Unavailable:
                     return (HttpStatusCode.ServiceUnavailable, WellKnownFaults.Unavailable);
                 case WellKnownFaults.RequestEntityTooLarge:
@@ -131,7 +131,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 // rather than its own name.
                 case var id when id == WellKnownFaults.ValidationFailed:
                 case WellKnownFaults.UnprocessableEntity:
-                    return ((HttpStatusCode)422, WellKnownFaults.UnprocessableEntity);
+                    return ((HttpStatusCode)AdditionalHttpStatusCode.UnprocessableEntity, WellKnownFaults.UnprocessableEntity);
                 case WellKnownFaults.UnsupportedApiVersion:
                     return (HttpStatusCode.BadRequest, WellKnownFaults.UnsupportedApiVersion);
                 case WellKnownFaults.MalformedApiVersion:
