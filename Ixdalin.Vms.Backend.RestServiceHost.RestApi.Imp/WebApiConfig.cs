@@ -164,7 +164,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
             // The IApiVersionReader service.
             services.AddSingleton<IApiVersionReader>(_ => new HttpRequestHeaderApiVersionReader
             {
-                DefaultApiVersion = new Version(1, 0), AssumeDefaultVersionWhenUnspecified = true,
+                DefaultApiVersion = ControllerHelper.ApiVersion10, AssumeDefaultVersionWhenUnspecified = true,
             });
 
             // The IApiVersionWriter service.

@@ -88,7 +88,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             // Status and content type must be set before Write, because writing the body starts
             // sending the headers.
             response.StatusCode = (int)httpStatusCode;
-            response.ContentType = "application/json";
+            response.ContentType = HttpResponseConstants.MediaTypeNameApplicationJson;
             response.Write(content);
         }
 

@@ -39,7 +39,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 response.Content = new StringContent(jsonContent);
                 // StringContent encodes the body as UTF-8. This line replaces its text/plain
                 // header with one that has no charset parameter.
-                response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                response.Content.Headers.ContentType = new MediaTypeHeaderValue(HttpResponseConstants.MediaTypeNameApplicationJson);
             }
 
             return response;

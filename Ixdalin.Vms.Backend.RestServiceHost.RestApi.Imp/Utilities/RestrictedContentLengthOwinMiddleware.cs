@@ -109,7 +109,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
         {
             // The whole header value must equal "chunked", ignoring case. A list of codings such
             // as "gzip, chunked" does not match.
-            return "Chunked".Equals(request.Headers.Get("Transfer-Encoding"), StringComparison.OrdinalIgnoreCase);
+            return Consts.Http.Chunked.Equals(request.Headers.Get(Consts.Http.TransferEncoding), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
                 : Fault.Create(nameof(AdditionalHttpStatusCode.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
 
         internal static Result<HttpRequestMessage, Fault> Fault_UnsupportedMediaTypeCheck(HttpRequestMessage request) =>
-            request.Content?.Headers?.ContentType?.ToString() != "application/json"
+            request.Content?.Headers?.ContentType?.ToString() != HttpResponseConstants.MediaTypeNameApplicationJson
                 ? Fault.Create(nameof(HttpStatusCode.UnsupportedMediaType), "Server supports patch document of media type 'application/json' only.")
                 : request;
 
