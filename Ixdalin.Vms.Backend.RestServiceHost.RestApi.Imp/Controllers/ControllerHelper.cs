@@ -6,6 +6,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
     using System.Net.Http;
     using System.Threading.Tasks;
     using Ixdalin.Foundation.Core;
+    using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
     using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model.Authentication;
     using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
     using Ixdalin.Vms.Backend.RestServiceHost.Imp.Versioning;
@@ -48,7 +49,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
                     return WriteVersion(await functionV10(), requestedApiVersion);
                 }
 
-                return WriteVersions(responseFormatter.CreateFaultResponse(request, Fault.Create("UnsupportedApiVersion", $"The HTTP resource that matches the request URI '{request.RequestUri}' does not support the API version '{requestedApiVersion}'.")), currentVersion);
+                return WriteVersions(responseFormatter.CreateFaultResponse(request, Fault.Create(WellKnownFaults.UnsupportedApiVersion, $"The HTTP resource that matches the request URI '{request.RequestUri}' does not support the API version '{requestedApiVersion}'.")), currentVersion);
             }
 
             HttpResponseMessage WriteVersion(HttpResponseMessage response, Version version)
@@ -94,12 +95,12 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
                 // called.
                 if (source is null)
                 {
-                    return Fault.Create("BadRequest", nullInputErrorMessage);
+                    return Fault.Create(WellKnownFaults.BadRequest, nullInputErrorMessage);
                 }
 
                 // An ArgumentNullException thrown while adapting becomes BadRequest carrying that
                 // exception's message.
-                return Result.FromFunc<TResult, ArgumentNullException>(() => adaptSource(source)).MapFailure(ex => Fault.Create("BadRequest", ex.Message));
+                return Result.FromFunc<TResult, ArgumentNullException>(() => adaptSource(source)).MapFailure(ex => Fault.Create(WellKnownFaults.BadRequest, ex.Message));
             }
         }
     }

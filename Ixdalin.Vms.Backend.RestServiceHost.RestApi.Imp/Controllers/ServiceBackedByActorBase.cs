@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Akka.Actor;
 using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using log4net;
 
@@ -76,7 +77,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
 
                 result = Fault.Create
                 (
-                    code: "Unavailable",
+                    code: WellKnownFaults.Unavailable,
                     reason: "Server is temporarily unable to handle the request. This may be due to the server being overloaded, being down for maintenance or otherwise unreachable. Make sure that the BVMS Central Server is up and running, come back later or contact the system administrator.",
                     details: timeoutException.StackTrace
                 );

@@ -45,7 +45,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.ExceptionHandling
                         fault = apiFaultException.Fault;
                         break;
                     case FormatException _:
-                        fault = Fault.Create("BadRequest", exception.Message);
+                        fault = Fault.Create(WellKnownFaults.BadRequest, exception.Message);
                         break;
                     case AuthenticationException _:
                         fault = Fault.Create(WellKnownFaults.Unauthenticated, exception.Message);

@@ -6,6 +6,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
     using System.Web.Http.Controllers;
     using System.Web.Http.Filters;
     using Ixdalin.Foundation.Core;
+    using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
     using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.ExceptionHandling;
 
     /// <summary>
@@ -47,7 +48,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             var exception = modelState.Values.FirstOrDefault()?.Errors.FirstOrDefault()?.Exception;
             Fault fault = exception is ApiFaultException apiFaultException
                               ? apiFaultException.Fault
-                              : Fault.Create("BadRequest", new HttpError(modelState, includeErrorDetail: false).Message);
+                              : Fault.Create(WellKnownFaults.BadRequest, new HttpError(modelState, includeErrorDetail: false).Message);
 
             // Setting Response skips the action and returns this fault instead.
             actionContext.Response = responseFormatter.CreateFaultResponse(actionContext.Request, fault);

@@ -6,6 +6,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
     using System.Threading;
     using System.Threading.Tasks;
     using Ixdalin.Foundation.Core;
+    using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
     using Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.ExceptionHandling;
     using Microsoft.Owin;
 
@@ -58,7 +59,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                     // "3000000000", so both end up as BadRequest.
                     if (!int.TryParse(contentLengthHeader, out var contentLength))
                     {
-                        throw new ApiFaultException(Fault.Create("BadRequest", "Config API is not able to parse Content-Length header."));
+                        throw new ApiFaultException(Fault.Create(WellKnownFaults.BadRequest, "Config API is not able to parse Content-Length header."));
                     }
 
                     // A length equal to the maximum passes; only larger values fail.
@@ -96,7 +97,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             // Equality is allowed: 100 bytes against a maximum of 100 passes, and 101 fails.
             if (actualBytes > maxBytes)
             {
-                throw new ApiFaultException(Fault.Create("RequestEntityTooLarge", $"The request's content length exceeds the maximum allowed size of {maxBytes} bytes."));
+                throw new ApiFaultException(Fault.Create(WellKnownFaults.RequestEntityTooLarge, $"The request's content length exceeds the maximum allowed size of {maxBytes} bytes."));
             }
         }
 

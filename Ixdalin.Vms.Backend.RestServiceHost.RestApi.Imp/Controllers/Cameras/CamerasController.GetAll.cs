@@ -7,6 +7,7 @@ using System.Web.Http;
 using Akka.Actor;
 using Ixdalin.Foundation.Akka;
 using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService.Queries;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Paging;
@@ -54,6 +55,6 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
         /// </summary>
         private Result<PagingParameters, Fault> ParsePagingParameters(int? pageNumber, int? pageSize)
             => Result.FromFunc<PagingParameters, ArgumentException>(() => pagingParametersProvider.GetPagingParameters(pageNumber, pageSize))
-                .MapFailure(exception => Fault.Create("BadRequest", exception.Message));
+                .MapFailure(exception => Fault.Create(WellKnownFaults.BadRequest, exception.Message));
     }
 }

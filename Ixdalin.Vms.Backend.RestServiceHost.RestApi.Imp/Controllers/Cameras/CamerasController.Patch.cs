@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model.Authentication;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService;
@@ -69,11 +70,11 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 			}
 			catch (ArgumentNullException e)
 			{
-				return Fault.Create("BadRequest", e.Message, e.StackTrace);
+				return Fault.Create(WellKnownFaults.BadRequest, e.Message, e.StackTrace);
 			}
 			catch (FormatException e)
 			{
-				return Fault.Create("BadRequest", e.Message, e.StackTrace);
+				return Fault.Create(WellKnownFaults.BadRequest, e.Message, e.StackTrace);
 			}
 		}
 	}

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.VirtualInputService;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Authentication;
@@ -259,7 +260,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                 if (!Guid.TryParse(id, out var deviceId))
                 {
                     return CreateFaultResponse(
-                        "BadRequest",
+                        WellKnownFaults.BadRequest,
                         "Malformed Id of requested entity, expected format 'XXXXXXXX-XXXX-XXXX-XXXX-XXXXXXXXXXXX'");
                 }
 
@@ -297,12 +298,12 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                     return responseInfo.Item2.Count switch
                     {
                         0 => Task.FromResult(
-                            CreateFaultResponse("NotFound",
+                            CreateFaultResponse(WellKnownFaults.NotFound,
                                 $"An entity with ID '{id}' is not present in the repository, or the user has no device permission for it.")),
 
                         1 => Ok(responseInfo.Item2[0]).ExecuteAsync(default(CancellationToken)),
 
-                        _ => Task.FromResult(CreateFaultResponse("UnexpectedError", "More then 1 item found")),
+                        _ => Task.FromResult(CreateFaultResponse(WellKnownFaults.UnexpectedError, "More then 1 item found")),
                     };
                 },
                 fault => Task.FromResult(responseFormatter.CreateFaultResponse(Request, fault)));
@@ -318,7 +319,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
             // carrying its message. Credentials are read only after paging parameters are valid.
             var requestInfoResult = from pagingParameters in Result.FromFunc<PagingParameters, ArgumentException>(() => pagingParametersProvider
                     .GetPagingParameters(pageNumber, pageSize))
-                .MapFailure(ex => Fault.Create("BadRequest", ex.Message))
+                .MapFailure(ex => Fault.Create(WellKnownFaults.BadRequest, ex.Message))
                 from credentials in GetCredentials()
                 let query = new ListAllVirtualInputs(
                     QueryParameters.FromPageSizeAndPageNumber(
@@ -356,7 +357,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
             // supported states.
             if (requestedState == null)
             {
-                return CreateFaultResponse("BadRequest", "Requested state is expected in the body");
+                return CreateFaultResponse(WellKnownFaults.BadRequest, "Requested state is expected in the body");
             }
 
             // On success the response is 204 No Content. Credential failures are passed in as a
@@ -378,14 +379,14 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
             // length checks.
             if (data == null)
             {
-                return CreateFaultResponse("BadRequest", "Text Data is expected in the body");
+                return CreateFaultResponse(WellKnownFaults.BadRequest, "Text Data is expected in the body");
             }
 
             // A null Data list makes this comparison null, which counts as false, so a body with
             // no list passes this check. Exactly 10 strings are accepted and 11 are rejected.
             if (data.Data?.Count() > 10)
             {
-                return CreateFaultResponse("BadRequest",
+                return CreateFaultResponse(WellKnownFaults.BadRequest,
                     "Count of data strings, to be send to the virtual input, could not exceed 10 strings");
             }
 
@@ -395,7 +396,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
             var totalLen = data.Data?.Where(s => s != null).Sum(s => s.Length);
             if (totalLen > MaxAdditionalDataValueChars)
             {
-                return CreateFaultResponse("BadRequest",
+                return CreateFaultResponse(WellKnownFaults.BadRequest,
                     $"Total length of all strings in text data should not exceed {MaxAdditionalDataValueChars} characters.");
             }
 
@@ -468,12 +469,12 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                     return responseInfo.Count switch
                     {
                         0 => Result.FromFailure<DomainVirtualInputInfo>(
-                            Fault.Create("NotFound",
+                            Fault.Create(WellKnownFaults.NotFound,
                                 $"An entity with input number '{inputNumber}' is not present in the repository, or the user has no device permission for it")),
 
                         1 => Result.FromValue(responseInfo[0]),
 
-                        _ => Result.FromFailure<DomainVirtualInputInfo>(Fault.Create("UnexpectedError",
+                        _ => Result.FromFailure<DomainVirtualInputInfo>(Fault.Create(WellKnownFaults.UnexpectedError,
                             "More then 1 item found")),
                     };
                 },
