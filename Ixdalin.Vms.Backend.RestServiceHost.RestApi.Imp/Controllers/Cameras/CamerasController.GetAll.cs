@@ -34,7 +34,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             var queryReplyResult = await requestInfoResult.MapAsync(param => cameraService.ExecuteQueryAsync(param.queryEnvelope)).ConfigureAwait(false);
             // Both results are combined so that a failure at either stage reaches the single Match
             // below.
-            var r = from requestInfo in requestInfoResult
+            var responseInfoResult = from requestInfo in requestInfoResult
                     from queryReply in queryReplyResult
                     let payload = queryReply.Payload.CameraInfos.Select(FacadeAssemblerV10.ToFacadeObject)
                     let checksum = queryReply.Checksum
@@ -44,7 +44,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             // The payload is a lazy Select. ToArray runs the facade mapping once, before
             // serialization.
             // The paging headers describe every page from the total the reply reports.
-            return r.Match(c => Request.Ok(ChecksumReply.Create(c.Item2.payload.ToArray(), c.Item2.checksum))
+            return responseInfoResult.Match(c => Request.Ok(ChecksumReply.Create(c.Item2.payload.ToArray(), c.Item2.checksum))
                     .AddResponseHeaders(pagingHeadersProvider.GetHeaders(Request, new PagingMetadata(c.requestInfo.pagingParameters.PageNumber, c.requestInfo.pagingParameters.PageSize, c.Item2.totalResults))),
                 failure => responseFormatter.CreateFaultResponse(Request, failure));
         }

@@ -64,9 +64,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 
         internal static Result<IEnumerable<(Guid Id, string Value)>, Fault> ParseValidatePatchDocument(JArray patchDocument, int maximumNumberOfPatchOperations) =>
             CamerasJsonRequestValidator.ParseAndValidateJsonRequest(patchDocument)
-                .SelectMany(parsedPatchDocument => Fault_MaximumNumberOfPathOperationsCheck(parsedPatchDocument, maximumNumberOfPatchOperations), (_, validPathDocument) => validPathDocument);
+                .SelectMany(parsedPatchDocument => Fault_MaximumNumberOfPatchOperationsCheck(parsedPatchDocument, maximumNumberOfPatchOperations), (_, validPatchDocument) => validPatchDocument);
 
-        internal static Result<IEnumerable<(Guid Id, string Value)>, Fault> Fault_MaximumNumberOfPathOperationsCheck(IEnumerable<(Guid Id, string Value)> patchOperations, int maximumNumberOfPatchOperations)
+        internal static Result<IEnumerable<(Guid Id, string Value)>, Fault> Fault_MaximumNumberOfPatchOperationsCheck(IEnumerable<(Guid Id, string Value)> patchOperations, int maximumNumberOfPatchOperations)
         {
             // Reads at most one item past the limit, so an oversized document is not fully
             // enumerated. With a limit of 100, at most 101 items are read, and a count of 101 is

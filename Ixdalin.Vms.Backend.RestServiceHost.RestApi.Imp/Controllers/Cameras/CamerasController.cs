@@ -51,13 +51,13 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
                 const int MaximumNumberOfPatchOperationsLowerBound = 1;
                 const int MaximumNumberOfPatchOperationsUpperBound = 10_000;
 
-                var maxNobOptrs = s.MaximumNumberOfPatchOperations;
-                if (maxNobOptrs < MaximumNumberOfPatchOperationsLowerBound || maxNobOptrs > MaximumNumberOfPatchOperationsUpperBound)
+                var maximumNumberOfPatchOperations = s.MaximumNumberOfPatchOperations;
+                if (maximumNumberOfPatchOperations < MaximumNumberOfPatchOperationsLowerBound || maximumNumberOfPatchOperations > MaximumNumberOfPatchOperationsUpperBound)
                 {
-                    throw new ArgumentException(string.Format("Value '{0}' out of range. Expected range: '{1}'..'{2}'", maxNobOptrs, MaximumNumberOfPatchOperationsLowerBound, MaximumNumberOfPatchOperationsUpperBound), nameof(Settings.MaximumNumberOfPatchOperations));
+                    throw new ArgumentException(string.Format("Value '{0}' out of range. Expected range: '{1}'..'{2}'", maximumNumberOfPatchOperations, MaximumNumberOfPatchOperationsLowerBound, MaximumNumberOfPatchOperationsUpperBound), nameof(Settings.MaximumNumberOfPatchOperations));
                 }
 
-                return maxNobOptrs;
+                return maximumNumberOfPatchOperations;
             }
 
             // Each dependency is required; a null one fails construction with its parameter name.

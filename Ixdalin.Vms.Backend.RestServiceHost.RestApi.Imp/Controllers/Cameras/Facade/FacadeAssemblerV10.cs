@@ -1,7 +1,7 @@
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model.Authentication;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model.Cameras;
-using CI = Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService;
+using CameraServicePorts = Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService;
 using CameraDescription = Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras.Facade.CameraDescription;
 using CameraInfo = Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras.Facade.CameraInfo;
 
@@ -30,7 +30,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras.Fa
         /// The nested description goes through the overload above, so a null CameraDescription
         /// throws there.
         /// </summary>
-        public static CameraInfo ToFacadeObject(CI.CameraInfo cameraInfo)
+        public static CameraInfo ToFacadeObject(CameraServicePorts.CameraInfo cameraInfo)
         {
             return new CameraInfo
             {
