@@ -27,11 +27,11 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         public IHttpController Create(HttpRequestMessage request, HttpControllerDescriptor controllerDescriptor, Type controllerType)
         {
             // Settings is resolved on every request, although only the cameras controller uses it.
-            var sett = services.GetService<Settings>();
+            var settings = services.GetService<Settings>();
 
             if (controllerType == typeof(CamerasController))
             {
-                return CreateInstance<CamerasController>(new CamerasController.Settings(sett.MaximumNumberOfPatchOperations));
+                return CreateInstance<CamerasController>(new CamerasController.Settings(settings.MaximumNumberOfPatchOperations));
             }
 
             if (controllerType == typeof(ConfigActivationController))
