@@ -70,18 +70,18 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
 
             // AppSettings yields null for a missing key, and the check below treats null and empty
             // alike.
-            var enableCorsOriginsKey = ConfigurationManager.AppSettings[EnableCorsOriginsKey];
-            var enableCorsHeadersKey = ConfigurationManager.AppSettings[EnableCorsHeadersKey];
-            var enableCorsMethodsKey = ConfigurationManager.AppSettings[EnableCorsMethodsKey];
+            var enableCorsOrigins = ConfigurationManager.AppSettings[EnableCorsOriginsKey];
+            var enableCorsHeaders = ConfigurationManager.AppSettings[EnableCorsHeadersKey];
+            var enableCorsMethods = ConfigurationManager.AppSettings[EnableCorsMethodsKey];
 
             // EnableCors will add origin header to the response if request contains origin header.
             // Applying EnableCors with empty Origins throws an exception, so we add it only if config values are set
-            if (!string.IsNullOrEmpty(enableCorsOriginsKey) && !string.IsNullOrEmpty(enableCorsHeadersKey) &&
-                !string.IsNullOrEmpty(enableCorsMethodsKey))
+            if (!string.IsNullOrEmpty(enableCorsOrigins) && !string.IsNullOrEmpty(enableCorsHeaders) &&
+                !string.IsNullOrEmpty(enableCorsMethods))
             {
                 // The three values are passed through unchanged; CORS is enabled only when all
                 // three are present, never partially.
-                var cors = new EnableCorsAttribute(enableCorsOriginsKey, enableCorsHeadersKey, enableCorsMethodsKey);
+                var cors = new EnableCorsAttribute(enableCorsOrigins, enableCorsHeaders, enableCorsMethods);
                 config.EnableCors(cors);
             }
 
@@ -215,9 +215,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
                 var remoteConfigApiServiceActorPath = $"{CentralServerActorSystemProtocol}://{CentralServerActorSystemName}@localhost:{CentralServerActorSystemTcpPortNumber}/user/{centralServerActorName}";
                 // Creating a selection does not contact the remote system; the path is resolved
                 // only when messages are sent to it.
-                var cameraServiceActorSelection = restApiActorSystem.ActorSelection(remoteConfigApiServiceActorPath);
+                var serviceActorSelection = restApiActorSystem.ActorSelection(remoteConfigApiServiceActorPath);
 
-                return factory(restApiActorSystem, cameraServiceActorSelection);
+                return factory(restApiActorSystem, serviceActorSelection);
             });
         }
     }
