@@ -169,11 +169,11 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp
                 // renewed certificate's hash replaces the old one on every start.
                 var appId = CertificateUtility.HttpApiWrapper.GetPortBoundAppId(port);
 
-                // fail if given port is occupied by some other happ. and report it
+                // fail if given port is occupied by some other application and report it
                 if (appId != Guid.Empty && appId != AppId)
                     return false;
 
-                // happ already occupies port, clean-up the binding
+                // this application already occupies port, clean-up the binding
                 if (appId == AppId)
                     CertificateUtility.HttpApiWrapper.DeleteCertificateBinding(port);
 
