@@ -30,13 +30,13 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 // Other exception types propagate.
                 return Create(
                         WellKnownFaults.MalformedApiVersion,
-                        "API version is malformed or can not be parsed by the server.");
+                        StringConstants.MalformedApiVersion);
             }
             catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 return Create(
                     WellKnownFaults.MalformedApiVersion,
-                    "API version is malformed or can not be parsed by the server.");
+                    StringConstants.MalformedApiVersion);
             }
         }
     }

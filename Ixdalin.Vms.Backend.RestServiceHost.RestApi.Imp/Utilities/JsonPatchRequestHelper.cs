@@ -25,7 +25,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             {
                 var operation = jsonPatchOperation.Type == JTokenType.Object
                     ? GetPatchOperation(jsonPatchOperation)
-                    : Create(WellKnownFaults.BadRequest, "The JSON patch document was malformed and could not be parsed");
+                    : Create(WellKnownFaults.BadRequest, StringConstants.InvalidJsonPatchDocument);
                 if (operation.IsFailure)
                 {
                     return operation.Failure;
@@ -48,7 +48,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             {
                 return Create(
                     WellKnownFaults.BadRequest,
-                    "The JSON patch document was malformed and could not be parsed");
+                    StringConstants.InvalidJsonPatchDocument);
             }
 
             // Operation names are matched ignoring case, so "Replace" and "replace" both parse.
@@ -65,7 +65,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             {
                 return Create(
                     WellKnownFaults.BadRequest,
-                    "The JSON patch document was malformed and could not be parsed");
+                    StringConstants.InvalidJsonPatchDocument);
             }
 
             return (op, path, value);

@@ -303,7 +303,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
 
                         1 => Ok(responseInfo.Item2[0]).ExecuteAsync(default(CancellationToken)),
 
-                        _ => Task.FromResult(CreateFaultResponse(WellKnownFaults.UnexpectedError, "More then 1 item found")),
+                        _ => Task.FromResult(CreateFaultResponse(WellKnownFaults.UnexpectedError, StringConstants.MoreTheOneItemFound)),
                     };
                 },
                 fault => Task.FromResult(responseFormatter.CreateFaultResponse(Request, fault)));
@@ -366,7 +366,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                 responseFormatter,
                 Request,
                 GetCredentials(),
-                "Command content is empty",
+                StringConstants.EmptyCommandMessage,
                 r => r.NoContent(),
                 new SwitchVirtualInput(id, requestedState),
                 c => c.ToDomain(),
@@ -406,7 +406,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                 responseFormatter,
                 Request,
                 GetCredentials(),
-                "Command content is empty",
+                StringConstants.EmptyCommandMessage,
                 r => r.NoContent(),
                 data,
                 c => c.ToDomain(id),
@@ -475,7 +475,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.VirtualInp
                         1 => Result.FromValue(responseInfo[0]),
 
                         _ => Result.FromFailure<DomainVirtualInputInfo>(Fault.Create(WellKnownFaults.UnexpectedError,
-                            "More then 1 item found")),
+                            StringConstants.MoreTheOneItemFound)),
                     };
                 },
                 fault => fault);
