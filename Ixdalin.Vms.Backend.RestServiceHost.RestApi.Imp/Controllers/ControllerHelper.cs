@@ -78,11 +78,11 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         {
             // Input validation is written before the credentials in the query. Both feed the
             // single envelope handed to serviceCall.
-            var resultTask = from command in ValidateNotNullCommandOrQueryEnvelope(input, adapt)
+            var envelopeResult = from command in ValidateNotNullCommandOrQueryEnvelope(input, adapt)
                              from credentials in credentialsResult
                              select new TransportEnvelope<TDomain>(command, credentials);
 
-            Result<CommandReplyMetadata, Fault> result = await resultTask.MapAsync(serviceCall);
+            Result<CommandReplyMetadata, Fault> result = await envelopeResult.MapAsync(serviceCall);
 
             return result.Match(CreateSuccessResponse, CreateFaultResponse);
 
