@@ -27,11 +27,11 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         public IHttpController Create(HttpRequestMessage request, HttpControllerDescriptor controllerDescriptor, Type controllerType)
         {
             // Settings is resolved on every request, although only the cameras controller uses it.
-            var sett = services.GetService<Settings>();
+            var settings = services.GetService<Settings>();
 
             if (controllerType == typeof(CamerasController))
             {
-                return CreateInstance<CamerasController>(new CamerasController.Settings(sett.MaximumNumberOfPatchOperations));
+                return CreateInstance<CamerasController>(new CamerasController.Settings(settings.MaximumNumberOfPatchOperations));
             }
 
             if (controllerType == typeof(ConfigActivationController))
@@ -53,7 +53,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         {
             // ActivatorUtilities uses the explicit arguments for matching constructor parameters
             // and resolves the rest from the service provider.
-            return (IHttpController)ActivatorUtilities.CreateInstance<TInstance>(services, parameters);
+            return ActivatorUtilities.CreateInstance<TInstance>(services, parameters);
         }
     }
 }

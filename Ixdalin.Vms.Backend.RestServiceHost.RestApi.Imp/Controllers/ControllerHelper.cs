@@ -6,6 +6,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
     using System.Net.Http;
     using System.Threading.Tasks;
     using Ixdalin.Foundation.Core;
+    using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
     using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model.Authentication;
     using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
     using Ixdalin.Vms.Backend.RestServiceHost.Imp.Versioning;
@@ -33,10 +34,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         {
             // A version that cannot be parsed produces a fault response listing the supported
             // versions and the current version.
-            HttpResponseMessage httpResponseMessage = await apiVersionReader.ParseApiVersion(request).Match(
+            return await apiVersionReader.ParseApiVersion(request).Match(
                 RunRequestedVersionAsync,
                 fault => Task.FromResult(WriteVersions(responseFormatter.CreateFaultResponse(request, fault), currentVersion)));
-            return httpResponseMessage;
 
             async Task<HttpResponseMessage> RunRequestedVersionAsync(Version requestedApiVersion)
             {
@@ -49,7 +49,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
                     return WriteVersion(await functionV10(), requestedApiVersion);
                 }
 
-                return WriteVersions(responseFormatter.CreateFaultResponse(request, Fault.Create("UnsupportedApiVersion", $"The HTTP resource that matches the request URI '{request.RequestUri}' does not support the API version '{requestedApiVersion}'.")), currentVersion);
+                return WriteVersions(responseFormatter.CreateFaultResponse(request, Fault.Create(WellKnownFaults.UnsupportedApiVersion, $"The HTTP resource that matches the request URI '{request.RequestUri}' does not support the API version '{requestedApiVersion}'.")), currentVersion);
             }
 
             HttpResponseMessage WriteVersion(HttpResponseMessage response, Version version)
@@ -78,11 +78,11 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
         {
             // Input validation is written before the credentials in the query. Both feed the
             // single envelope handed to serviceCall.
-            var resultTask = from command in ValidateNotNullCommandOrQueryEnvelope(input, adapt)
+            var envelopeResult = from command in ValidateNotNullCommandOrQueryEnvelope(input, adapt)
                              from credentials in credentialsResult
                              select new TransportEnvelope<TDomain>(command, credentials);
 
-            Result<CommandReplyMetadata, Fault> result = await resultTask.MapAsync(serviceCall);
+            Result<CommandReplyMetadata, Fault> result = await envelopeResult.MapAsync(serviceCall);
 
             return result.Match(CreateSuccessResponse, CreateFaultResponse);
 
@@ -95,13 +95,12 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers
                 // called.
                 if (source is null)
                 {
-                    return Fault.Create("BadRequest", nullInputErrorMessage);
+                    return Fault.Create(WellKnownFaults.BadRequest, nullInputErrorMessage);
                 }
 
                 // An ArgumentNullException thrown while adapting becomes BadRequest carrying that
                 // exception's message.
-                Result<TResult, Fault> functionResult = Result.FromFunc<TResult, ArgumentNullException>(() => adaptSource(source)).MapFailure(ex => Fault.Create("BadRequest", ex.Message));
-                return functionResult;
+                return Result.FromFunc<TResult, ArgumentNullException>(() => adaptSource(source)).MapFailure(ex => Fault.Create(WellKnownFaults.BadRequest, ex.Message));
             }
         }
     }

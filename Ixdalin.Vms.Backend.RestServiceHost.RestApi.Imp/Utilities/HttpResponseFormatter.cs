@@ -48,11 +48,9 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
         {
             var (content, httpStatusCode) = CreateContentAndCode(fault, includeExceptionDetails);
 
-            var response = request
+            return request
                 .CreateResponse(httpStatusCode)
                 .ApplicationJson(content);
-
-            return response;
         }
 
         private static (string content, HttpStatusCode httpStatusCode) CreateContentAndCode(Fault fault, bool includeExceptionDetails)
@@ -90,7 +88,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
             // Status and content type must be set before Write, because writing the body starts
             // sending the headers.
             response.StatusCode = (int)httpStatusCode;
-            response.ContentType = "application/json";
+            response.ContentType = HttpResponseConstants.MediaTypeNameApplicationJson;
             response.Write(content);
         }
 
@@ -122,7 +120,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 case WellKnownFaults.PreconditionRequired:
                     // HttpStatusCode in .NET Framework has no named member for 428 or 422, hence
                     // the casts.
-                    return ((HttpStatusCode)428, WellKnownFaults.PreconditionRequired);
+                    return ((HttpStatusCode)AdditionalHttpStatusCode.PreconditionRequired, WellKnownFaults.PreconditionRequired);
                 case WellKnownFaults.Unavailable:
                     return (HttpStatusCode.ServiceUnavailable, WellKnownFaults.Unavailable);
                 case WellKnownFaults.RequestEntityTooLarge:
@@ -133,7 +131,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Utilities
                 // rather than its own name.
                 case var id when id == WellKnownFaults.ValidationFailed:
                 case WellKnownFaults.UnprocessableEntity:
-                    return ((HttpStatusCode)422, WellKnownFaults.UnprocessableEntity);
+                    return ((HttpStatusCode)AdditionalHttpStatusCode.UnprocessableEntity, WellKnownFaults.UnprocessableEntity);
                 case WellKnownFaults.UnsupportedApiVersion:
                     return (HttpStatusCode.BadRequest, WellKnownFaults.UnsupportedApiVersion);
                 case WellKnownFaults.MalformedApiVersion:

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model.Authentication;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService;
@@ -55,9 +56,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 
 		private Result<Credentials, Fault> GetCredentials()
 		{
-			var result = credentialsProvider.GetCredentialsResult(User);
-
-			return result;
+			return credentialsProvider.GetCredentialsResult(User);
 		}
 
 		/// <summary>
@@ -67,18 +66,15 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
 		{
 			try
 			{
-				var result = Guid.Parse(id);
-				return result;
+				return Guid.Parse(id);
 			}
 			catch (ArgumentNullException e)
 			{
-				var fault = Fault.Create("BadRequest", e.Message, e.StackTrace);
-				return fault;
+				return Fault.Create(WellKnownFaults.BadRequest, e.Message, e.StackTrace);
 			}
 			catch (FormatException e)
 			{
-				var fault = Fault.Create("BadRequest", e.Message, e.StackTrace);
-				return fault;
+				return Fault.Create(WellKnownFaults.BadRequest, e.Message, e.StackTrace);
 			}
 		}
 	}

@@ -7,6 +7,7 @@ using System.Web.Http;
 using Akka.Actor;
 using Ixdalin.Foundation.Akka;
 using Ixdalin.Foundation.Core;
+using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Model;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports;
 using Ixdalin.Vms.Backend.CentralServer.Shared.ConfigApi.ConfigApiDomain.Ports.CameraService.Queries;
 using Ixdalin.Vms.Backend.RestServiceHost.Imp.Paging;
@@ -33,7 +34,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             var queryReplyResult = await requestInfoResult.MapAsync(param => cameraService.ExecuteQueryAsync(param.queryEnvelope)).ConfigureAwait(false);
             // Both results are combined so that a failure at either stage reaches the single Match
             // below.
-            var r = from requestInfo in requestInfoResult
+            var responseInfoResult = from requestInfo in requestInfoResult
                     from queryReply in queryReplyResult
                     let payload = queryReply.Payload.CameraInfos.Select(FacadeAssemblerV10.ToFacadeObject)
                     let checksum = queryReply.Checksum
@@ -43,7 +44,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             // The payload is a lazy Select. ToArray runs the facade mapping once, before
             // serialization.
             // The paging headers describe every page from the total the reply reports.
-            return r.Match(c => Request.Ok(ChecksumReply.Create(c.Item2.payload.ToArray(), c.Item2.checksum))
+            return responseInfoResult.Match(c => Request.Ok(ChecksumReply.Create(c.Item2.payload.ToArray(), c.Item2.checksum))
                     .AddResponseHeaders(pagingHeadersProvider.GetHeaders(Request, new PagingMetadata(c.requestInfo.pagingParameters.PageNumber, c.requestInfo.pagingParameters.PageSize, c.Item2.totalResults))),
                 failure => responseFormatter.CreateFaultResponse(Request, failure));
         }
@@ -54,6 +55,6 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
         /// </summary>
         private Result<PagingParameters, Fault> ParsePagingParameters(int? pageNumber, int? pageSize)
             => Result.FromFunc<PagingParameters, ArgumentException>(() => pagingParametersProvider.GetPagingParameters(pageNumber, pageSize))
-                .MapFailure(exception => Fault.Create("BadRequest", exception.Message));
+                .MapFailure(exception => Fault.Create(WellKnownFaults.BadRequest, exception.Message));
     }
 }

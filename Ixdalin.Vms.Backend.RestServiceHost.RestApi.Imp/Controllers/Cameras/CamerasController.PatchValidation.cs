@@ -55,18 +55,18 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
         internal static Result<HttpRequestMessage, Fault> Fault_PreconditionCheck(HttpRequestMessage request) =>
             request.Headers.IfMatch.Any()
                 ? request
-                : Fault.Create(nameof(HttpStatusCode2.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
+                : Fault.Create(nameof(AdditionalHttpStatusCode.PreconditionRequired), "This request is required to be conditional by the usage of \"If-Match\" request header");
 
         internal static Result<HttpRequestMessage, Fault> Fault_UnsupportedMediaTypeCheck(HttpRequestMessage request) =>
-            request.Content?.Headers?.ContentType?.ToString() != "application/json"
+            request.Content?.Headers?.ContentType?.ToString() != HttpResponseConstants.MediaTypeNameApplicationJson
                 ? Fault.Create(nameof(HttpStatusCode.UnsupportedMediaType), "Server supports patch document of media type 'application/json' only.")
                 : request;
 
         internal static Result<IEnumerable<(Guid Id, string Value)>, Fault> ParseValidatePatchDocument(JArray patchDocument, int maximumNumberOfPatchOperations) =>
             CamerasJsonRequestValidator.ParseAndValidateJsonRequest(patchDocument)
-                .SelectMany(parsedPatchDocument => Fault_MaximumNumberOfPathOperationsCheck(parsedPatchDocument, maximumNumberOfPatchOperations), (_, validPathDocument) => validPathDocument);
+                .SelectMany(parsedPatchDocument => Fault_MaximumNumberOfPatchOperationsCheck(parsedPatchDocument, maximumNumberOfPatchOperations), (_, validPatchDocument) => validPatchDocument);
 
-        internal static Result<IEnumerable<(Guid Id, string Value)>, Fault> Fault_MaximumNumberOfPathOperationsCheck(IEnumerable<(Guid Id, string Value)> patchOperations, int maximumNumberOfPatchOperations)
+        internal static Result<IEnumerable<(Guid Id, string Value)>, Fault> Fault_MaximumNumberOfPatchOperationsCheck(IEnumerable<(Guid Id, string Value)> patchOperations, int maximumNumberOfPatchOperations)
         {
             // Reads at most one item past the limit, so an oversized document is not fully
             // enumerated. With a limit of 100, at most 101 items are read, and a count of 101 is
@@ -114,7 +114,7 @@ namespace Ixdalin.Vms.Backend.RestServiceHost.RestApi.Imp.Controllers.Cameras
             catch (ArgumentException ex)
             {
                 Log.Debug("Exception to create new camera description", ex);
-                return Fault.Create(nameof(HttpStatusCode2.UnprocessableEntity), ex.Message, ex.ToString());
+                return Fault.Create(nameof(AdditionalHttpStatusCode.UnprocessableEntity), ex.Message, ex.ToString());
             }
         }
     }
